@@ -1,0 +1,10 @@
+namespace SolteZo.Model
+{
+    enum ProtocolStyle
+    {
+        /// <summary>
+        /// The protocol family that frames device data.
+        /// </summary>
+        SerialPro, TCPPro, UDPPro
+    }
+}

@@ -1,0 +1,85 @@
+namespace SolteZo.Theme
+{
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Windows.Media;
+    using System.Windows;
+    using System;
+    using SolteZo.Language;
+    using SolteZo.Model;
+    internal class ThemeService
+    {
+        public static SolidColorBrush GetBrush(string str)
+        {
+            SolidColorBrush brush;
+            brush = Application.Current.FindResource(str) as SolidColorBrush;
+            return brush;
+        }
+        public static string GetString(string str)
+        {
+            return (Application.Current.FindResource(str) as string);
+        }
+        private static List<string> LoadThemeList()
+        {
+            try
+            {
+                // The relative path resolves against the current working directory. Only file
+                // names without their extension are kept.
+                string[] themeArray = Directory.GetFiles("theme", "*.xaml");
+                List<string> list = new List<string>();
+                foreach (string str in themeArray)
+                {
+                    list.Add(System.IO.Path.GetFileNameWithoutExtension(str));
+                }
+                return list;
+            }
+            catch (DirectoryNotFoundException)
+            {
+                MessageBox.Show(LanguageService.GetString("Please confirm whether the Language folder exists in the running directory!"));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.ToString());
+            }
+            return new List<string>();
+        }
+        public static void ChangeThemeType(string themename)
+        {
+            if (!string.IsNullOrEmpty(themename))
+            {
+                try
+                {
+                    // The theme always sits in slot 2 of the merged dictionaries, so at least
+                    // three must be present. siteOfOrigin loads the file from disk next to the
+                    // application, not from the assembly.
+                    Application.Current.Resources.MergedDictionaries[2] = new ResourceDictionary() 
+                    { Source = new Uri("pack://siteOfOrigin:,,,/Theme/" + themename + ".xaml", UriKind.RelativeOrAbsolute) };
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
+            }
+            else
+            {
+                MessageBox.Show(LanguageService.GetString("Please choose a theme!"));//请选择一个主题
+            }
+            // Raised even when the name was empty or loading failed.
+            if (ThemeChanged != null)
+            {
+                ThemeChanged();
+            }
+            // This changes only the in-memory CfgXmlDoc. Any later AppCfgService lookup reloads
+            // the file and drops the change unless SaveCfg runs first.
+            System.Xml.XmlElement xe = AppCfgService.GetSecondNode(AppCfgService.GetNode("Theme"), "SelectedTheme");
+            xe.SetAttribute("Value", themename);
+        }
+        public static event Action ThemeChanged;
+        /// <summary>
+        /// Filled once on first use of ThemeService. A missing folder gives an empty list after a
+        /// message box.
+        /// </summary>
+        public static List<string> ThemeList = ThemeService.LoadThemeList();
+        
+    }
+}

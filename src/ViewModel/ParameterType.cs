@@ -1,0 +1,40 @@
+namespace SolteZo.ViewModel
+{
+    /// <summary>
+    /// 运行时参数直线的类型：时间、功率
+    /// </summary>
+    enum SeriesType
+    {
+        Time, Power
+    }
+    public enum WaveType
+    {
+        /// <summary>
+        /// Explicit values; keep them fixed if they are persisted.
+        /// </summary>
+        TRAPEZOID = 0,
+        OTHER = 1
+    }
+
+    public enum VerticalValueStyle
+    {
+        Power = 0,
+        Temperature = 1
+    }
+
+    public enum ControlStyle
+    {
+        Main = 0,
+        Sub1 = 1,
+        Sub2 = 2,
+        Sub3 = 3
+    }
+
+    public enum PointUnit
+    {
+        /// <summary>
+        /// Time unit of a point: seconds, milliseconds, microseconds.
+        /// </summary>
+        s = 0, ms = 1, us = 2
+    }
+}
