@@ -1,66 +1,44 @@
-using log4net;
 using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 
 namespace SolteZo.Model
 {
-    //广播包格式定义
-
+    /// <summary>
+    /// A frame is the reply text up to CR LF, paired with the command last packed on this instance.
+    /// </summary>
     class UDPProtocol : ProtocolBase
     {
-        public List<byte> PackedData { get; private set; }
-        string Res_string;
+        public string PackedData { get; set; }
+
 
         public UDPProtocol()
         {
-            _mLog = LogManager.GetLogger("UDPProtocol");
-            PackedData = new List<byte>();
+            _mLog = log4net.LogManager.GetLogger("UDPProtocol");
         }
 
-        /// <summary>
-        /// 广播包数据处理部分，不需要考虑TCP方式，TCP模式下直接置0.
-        /// </summary>
-        /// <param name="command">命令</param>
-        public override void PackData(string command, List<byte> data = null, bool isFree = false)
-        {
-                PackedData.Clear();
-                //使用TCP广播
-                if (command.Contains("Server"))
-                {
-                    PackedData.AddRange(Encoding.ASCII.GetBytes("Server"));
-                    PackedData.AddRange(Encoding.ASCII.GetBytes(command.Replace("Server ", "")));
-                }
-                else if(command.Contains("init"))
-                {
-                    // The bytes after this prefix are fixed except for the local host name, which
-                    // changes the packet length.
-                    PackedData.AddRange(Encoding.ASCII.GetBytes("SOLDERIO"));
-                    PackedData.Add(0x00);
-                    PackedData.Add(0x15);
-                    PackedData.Add(0x00);
-                    PackedData.Add(0xf0);
-                    PackedData.Add(0xff);
-                    PackedData.AddRange(Encoding.ASCII.GetBytes(System.Net.Dns.GetHostName()));
-                    PackedData.Add(0xc0);
-                    PackedData.Add(0xa8);
-                    PackedData.Add(0x01);
-                }
-                else
-                {
-                    // Every other command sends only the prefix and ignores the command text.
-                    PackedData.AddRange(Encoding.ASCII.GetBytes("SOLDERIO"));
-                }
-        }
-
-        /// <summary>
-        /// Does nothing and returns at once; with a UDP manager the parsing thread keeps calling it
-        /// in a busy loop.
-        /// </summary>
+        //阻塞方式接收数据流，当收到一个有效数据包，回调 ProtocolBase.ProtocolGet() 函数
         public override void Deserialize(BlockingCircularStream s)
         {
-         
+            var dataBuffer = new System.Collections.Generic.List<char>();
+            // Reads two bytes ahead so the loop can spot the two-byte CR LF terminator; it blocks
+            // until both arrive.
+            int currentByte = s.ReadByte(), nextByte = s.ReadByte();
+
+            while (!(currentByte == '\r' && nextByte == '\n'))
+            {
+                dataBuffer.Add((char)currentByte);
+                currentByte = nextByte;
+                nextByte = s.ReadByte();
+            }
+            // The reply is matched to the last command packed; PackedData is null before PackData
+            // runs.
+            OnProtocolGet(new ProtocolItem(PackedData.TrimEnd('\r','\n'), new string(dataBuffer.ToArray()).TrimEnd(),false));
+        }
+
+        //打包命令,如果是UDP协议，则不需要组合
+        public override void PackData(string command, System.Collections.Generic.List<byte> data, bool isFree = false)
+        {
+            // UDP sends the command as it is, so it is only stored to pair with the next reply.
+            PackedData = command;
         }
     }
 }

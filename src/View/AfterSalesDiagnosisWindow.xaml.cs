@@ -2,11 +2,8 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using DevExpress.Xpf.Grid;
-using DevExpress.Data;
 using SolteZo.ViewModel;
 using SolteZo.Language;
-using System.Windows.Controls.DataVisualization;
 
 namespace SolteZo.View
 {

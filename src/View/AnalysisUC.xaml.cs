@@ -2,10 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Charts;
-using SolteZo.Util;
 using System.Windows.Threading;
-using DevExpress.Utils;
-using System.Windows.Controls.DataVisualization;
 using SolteZo.ViewModel;
 
 namespace SolteZo.View

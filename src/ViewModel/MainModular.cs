@@ -198,4 +198,17 @@ namespace SolteZo.ViewModel
             handler?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
+
+    /// <summary>
+    /// A reading row that also keeps the name of the value it shows, e.g. "PD3".
+    /// </summary>
+    public class Item : HeaderItem
+    {
+        public string Name { get; set; }
+
+        public Item(string fac, string sta, string name) : base(fac, sta)
+        {
+            Name = name;
+        }
+    }
 }

@@ -4,7 +4,6 @@ using SolteZo.Theme;
 using SolteZo.View;
 using log4net;
 using Microsoft.Win32;
-using Microsoft.Expression.Drawing.Core;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -16,6 +15,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
+using System.Threading.Tasks;
 
 namespace SolteZo.ViewModel
 {
@@ -791,45 +791,31 @@ namespace SolteZo.ViewModel
         public async void InitialUartComm()
         {
             IsDeviceStyleEnable = false;
-            // Both data sources feed the same ProcessState, so device data and after-sales data
-            // update the view the same way.
-            GlobalData.getInstance().DevelopdeviceData.UpdateDeviceDataAction = (da) =>
-            {
-                ProcessState(da);
-            };
-
-            GlobalData.getInstance().AfterSalesData.UpdateAfterSalesDataAction = (da) =>
-            {
-                ProcessState(da);
-            };
             //获取Uart端口名称，默认为第一个有效端口
             Version vNew = new Version("9.5.0");
             Version vOld = new Version("2.0.0.0");
             if (IsFlowMeterNewPro)
             {
-                // Always takes the first port the system reports; with no serial ports the index
-                // throws, and the catch below resets the UI.
-                CommUARTAdapter.getInstance().PortName = SerialPort.GetPortNames()[0];
                 try
                 {
                     // Substring(1) drops the leading character of the firmware string, as in
                     // "V9.4.2" giving 9.4.2, which is below 9.5.0, so the user is asked to
-                    // upgrade. A null version string or one that does not parse throws.
-                    if (new Version(SoftVersion.Substring(1)) < vNew)
+                    // upgrade. An empty version (none read yet) is not checked.
+                    if (!string.IsNullOrEmpty(SoftVersion) && new Version(SoftVersion.Substring(1)) < vNew)
                     {
                         await TaskEx.Run(() =>
                         {
                             MessageBox.Show(LanguageService.GetString("Please upgrade the latest firmware"));
                         });
                         PromptAbout(true);
-                        ResetStatus();
+                        ClearUI();
                     }
                     else
                     {
                         //打开端口
-                        if (await CommUARTAdapter.getInstance().Open(ProtocolManager.getInstance()))
+                        if (OpenUart())
                         {
-                            mLog.Info(string.Format("Uart {0} Openned!", CommUARTAdapter.getInstance().PortName));
+                            mLog.Info(string.Format("Uart {0} Openned!", UartName));
 
                             IsTCPClientBtnEnable = false;
                             IsUartBtnEnable = true;
@@ -837,30 +823,17 @@ namespace SolteZo.ViewModel
                             StatusContent = "";
                             IsUartConnected = true;
 
-                            //激活通讯协议解析线程
-                            ProtocolManager.getInstance().Work();
-                            ProcessState(new DevelopdeviceData());
-
                             //检查是否存在光纤激光器1//
-                            await CheckLaserExist();
+                            await TaskEx.Run(() => ConnectLaser());
 
                             //获取激光器硬件配置信息
-                            await GetLaserConfiguration();
-                            AnalysisVM.SetUplimit();//设置脉冲频率最大值
+                            await TaskEx.Run(() => GetStyle());
                             // The alarm fields are set directly, so no change notification is
                             // raised. Water cooling counts as healthy only when its value is 1,
                             // and QBH only when it is 0.
                             isWaterColdAlarm = IsWaterCold != 1;
                             isQBHAlarm = IsQBH != 0;
 
-                            //初始化查询定时器
-                            ProtocolManager.getInstance().SetInterval(UartPollPeriod, UartDelayPeriod);
-
-                            //发送查询指令
-                            ProtocolManager.getInstance().ActivePoll();
-
-
-                            GlobalData.getInstance().DevelopdeviceData.Count = 0;
                             IsTemHumiVisible = true;
                         }
                         else
@@ -873,7 +846,7 @@ namespace SolteZo.ViewModel
                             StatusContent = LanguageService.GetString("UartOpen");//串口打开失败
 
                             mLog.Error(StatusContent);
-                            ResetStatus();
+                            ClearUI();
                         }
                     }
                 }
@@ -888,24 +861,24 @@ namespace SolteZo.ViewModel
                     StatusContent = LanguageService.GetString("UartOpen");//串口打开失败
 
                     mLog.Error(StatusContent);
-                    ResetStatus();
+                    ClearUI();
                 }
             }
-            else if (new Version(SoftVersion.Substring(1)) < vOld)
+            else if (!string.IsNullOrEmpty(SoftVersion) && new Version(SoftVersion.Substring(1)) < vOld)
             {
                 await TaskEx.Run(() =>
                 {
                     MessageBox.Show(LanguageService.GetString("Please upgrade the latest firmware"));
                 });
                 PromptAbout(true);
-                ResetStatus();
+                ClearUI();
             }
             else
             {
                 //打开端口
-                if (await CommUARTAdapter.getInstance().Open(ProtocolManager.getInstance()))
+                if (OpenUart())
                 {
-                    mLog.Info(string.Format("Uart {0} Openned!", CommUARTAdapter.getInstance().PortName));
+                    mLog.Info(string.Format("Uart {0} Openned!", UartName));
 
                     IsTCPClientBtnEnable = false;
                     IsUartBtnEnable = true;
@@ -913,27 +886,14 @@ namespace SolteZo.ViewModel
                     StatusContent = "";
                     IsUartConnected = true;
 
-                    //激活通讯协议解析线程
-                    ProtocolManager.getInstance().Work();
-                    ProcessState(new DevelopdeviceData());
-
                     //检查是否存在光纤激光器1//
-                    await CheckLaserExist();
+                    await TaskEx.Run(() => ConnectLaser());
 
                     //获取激光器硬件配置信息
-                    await GetLaserConfiguration();
-                    AnalysisVM.SetUplimit();//设置脉冲频率最大值
+                    await TaskEx.Run(() => GetStyle());
                     isWaterColdAlarm = IsWaterCold != 1;
                     isQBHAlarm = IsQBH != 0;
 
-                    //初始化查询定时器
-                    ProtocolManager.getInstance().SetInterval(UartPollPeriod, UartDelayPeriod);
-
-                    //发送查询指令
-                    ProtocolManager.getInstance().ActivePoll();
-
-
-                    GlobalData.getInstance().DevelopdeviceData.Count = 0;
                     IsTemHumiVisible = true;
                 }
                 else
@@ -946,9 +906,35 @@ namespace SolteZo.ViewModel
                     StatusContent = LanguageService.GetString("UartOpen");//串口打开失败
 
                     mLog.Error(StatusContent);
-                    ResetStatus();
+                    ClearUI();
                 }
             }
+        }
+
+        /// <summary>
+        /// Opens the serial link on the first port the system reports, with the settings of the
+        /// Comms Uart entry, and hands it to the protocol manager. False when there is no port or
+        /// it does not open.
+        /// </summary>
+        private bool OpenUart()
+        {
+            string[] ports = SerialPort.GetPortNames();
+            if (ports.Length == 0)
+            {
+                return false;
+            }
+            comm = CommFactory.Create(ports[0] + ":" + AppCfgService.GetSecondNode(AppCfgService.GetNode("Comms"), "Uart").GetAttribute("Description"));
+            mProtocolManager = new ProtocolManager(ProtocolStyle.SerialPro);
+            mProtocolManager.SetAdapter(comm);
+            comm.CommAdapterError += new CommAdapter.CommAdapterErrorHandler(Comm_CommAdapterError);
+            if (!comm.Open())
+            {
+                comm.CommAdapterError -= new CommAdapter.CommAdapterErrorHandler(Comm_CommAdapterError);
+                return false;
+            }
+            mProtocolManager.mProtocol.ProtocolGetEvent += new Action<ProtocolItem>(MProtocol_ProtocolGetEvent);
+            UartName = comm.ToString();
+            return true;
         }
 
         /// <summary>
@@ -1029,9 +1015,9 @@ namespace SolteZo.ViewModel
                 StatusContent = LanguageService.GetString("Communication Interface Connection Error");
             }
 
-            // ResetStatus runs on every branch after the branch-specific close, so the status text
+            // ClearUI runs on every branch after the branch-specific close, so the status text
             // set above is the one logged below.
-            ResetStatus();
+            ClearUI();
 			
             mLog.Error(statusContent);
         }

@@ -10,13 +10,12 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Controls;
 using SolteZo.Language;
-using SolteZo.Analysis;
 using Spire.Xls;
 using SolteZo.Model;
 using System.Text.RegularExpressions;
 using SolteZo.View;
 using System.Windows.Interactivity;
-using SolteZo.Mapping;
+using System.Threading.Tasks;
 namespace SolteZo.ViewModel
 {
     partial class MainViewModel : INotifyPropertyChanged, IValidationExceptionHandler
@@ -670,6 +669,23 @@ namespace SolteZo.ViewModel
                                     throw;
                                 }
 
+                            }
+                            else
+                            {
+                                mLog.Error(string.Format(LanguageService.GetString("Command format does not match"), commandstr));
+                            }
+
+                        }
+                        else if (obj.para.Equals("RT"))
+                        {
+                            // The single device's temperatures fill TValues as RPD fills PDValues.
+                            if (Regex.IsMatch(obj.value, @"^(\d+( ?)){4}$"))
+                            {
+                                string[] strs = obj.value.Split(' ');
+                                for (int j = 0; j < strs.Length; j++)
+                                {
+                                    TValues[j] = strs[j];
+                                }
                             }
                             else
                             {

@@ -2,7 +2,6 @@ namespace SolteZo.ViewModel
 {
     using SolteZo.Language;
     using SolteZo.Model;
-    using SolteZo.UIControl.Analysis;
     using SolteZo.View;
     using log4net;
     using System;
@@ -390,6 +389,22 @@ namespace SolteZo.ViewModel
             mPollTimer.Start();
         }
 
+        /// <summary>
+        /// Adds the reads whose replies fill the after-sales values: currents, PD values and
+        /// temperatures with their alarm shields, the voltage, water-cooling and QBH alarms.
+        /// </summary>
+        private void AddAfterSalesPollCommand()
+        {
+            mPollCommandList.Add("RI\r\n");
+            mPollCommandList.Add("RIALM\r\n");
+            mPollCommandList.Add("RPD\r\n");
+            mPollCommandList.Add("RPDALMSK\r\n");
+            mPollCommandList.Add("RTALM\r\n");
+            mPollCommandList.Add("RVALM 0\r\n");
+            mPollCommandList.Add("RWCALM\r\n");
+            mPollCommandList.Add("RQBHALM\r\n");
+        }
+
         private void MPollTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // isCommandEnd makes sure only one pass over the list runs at a time. System.Timers
@@ -734,6 +749,40 @@ namespace SolteZo.ViewModel
             }
         }
 
+        /// <summary>
+        /// Connects the laser chosen in SNList ("ip sn"): the TCP server accepts only that address,
+        /// and once the laser has connected the identity queries and polling start.
+        /// </summary>
+        public async void ConnectSelectedLaser()
+        {
+            if (selectedClientIndex < 0 || selectedClientIndex >= SNList.Count)
+            {
+                return;
+            }
+            App.gConnecttedIp = IPAddress.Parse(SNList[selectedClientIndex].Split(' ')[0]);
+            CloseUdpServer();
+            InitialTCPServerComm(AppCfgService.GetSecondNode(AppCfgService.GetNode("Comms"), "TCPServer").GetAttribute("Description"));
+            if (!comm.IsOpened())
+            {
+                return;
+            }
+            bool isConnected = false;
+            await TaskEx.Run(() => isConnected = LaserConnectEvent.WaitOne(BOARDCAST_INTERNAL));
+            if (isConnected)
+            {
+                IsTCPConected = true;
+                IsLaserConnected = true;
+                PromptAbout(true, "");
+                StatusContent = LanguageService.GetString("Connect Laser");
+                await TaskEx.Run(() => GetStyle());
+            }
+            else
+            {
+                CloseComm();
+                StatusContent = LanguageService.GetString("Laser connect timeout");
+            }
+        }
+
         public void InitialTCPServerComm(string description)
         {
             comm = CommFactory.Create(description);
@@ -799,11 +848,11 @@ namespace SolteZo.ViewModel
         /// <summary>
         /// 打开关闭激光控制
         /// </summary>
-        public async void OpenCloseLaser()
+        public void OpenCloseLaser()
         {
             // The licence check dialog is modal. LightCommand is read only after it closes.
             View.CheckAuthorityWindow chekAuthority = new View.CheckAuthorityWindow(mProtocolManager, SequenceNum,absoluteTimeStr,RemainDays, 
-                SoftVersion,isSubSecret,IsMainRemainDaysForever);
+                SoftVersion,IsSubSecret,IsMainRemainDaysForever);
             chekAuthority.ShowDialog();
 
             if (LightCommand == "Emit")
@@ -838,29 +887,6 @@ namespace SolteZo.ViewModel
                     {
                         mProtocolManager.SendCommand("EXTPW 1\r\n");
                     }
-                }
-
-                if (IsDPRVisible )//如果机器有配置降功率  脉冲反转板第一路
-                {
-                    // The staggered delays let the reverse-pulse board, the remote focus and SPNR
-                    // start one after another before WE is sent.
-                    await Task.Delay(1000);
-                    dprControlViewModel.LaserOperatMethod(true);
-                }
-
-                if (isRemoteAdd)//如果有配置远焦开启
-                {
-
-                    await Task.Delay(2000);
-                    addControlViewModel.LaserOperatMethod(true);
-                }
-
-                if (IsSPNRVisible)
-                {
-
-                    await Task.Delay(1000);
-                    spnrCtrlViewModel.LaserOperatMethod(true);
-
                 }
             }
             if (comm != null && comm.IsOpened() && IsValid)
@@ -1137,6 +1163,19 @@ namespace SolteZo.ViewModel
                 // The main window is blurred while the licence window is open.
                 WindowsEffect = new BlurEffect();
                 setSecretWindow.Show();
+            }
+        }
+
+        /// <summary>
+        /// The licence window's view model says "CloseWindow" when the window has gone: the blur
+        /// ends and the window may be opened again.
+        /// </summary>
+        void Vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "CloseWindow")
+            {
+                WindowsEffect = null;
+                isSecretShow = false;
             }
         }
     }

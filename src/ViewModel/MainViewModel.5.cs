@@ -7,12 +7,13 @@ using System.IO.Ports;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows;
+using System.Threading.Tasks;
 
 namespace SolteZo.ViewModel
 {
     internal partial class MainViewModel : INotifyPropertyChanged, IValidationExceptionHandler
     {
-        private async void AsyncShowVoltageFaultMessage()
+        internal async void AsyncShowVoltageFaultMessage()
         {
             if (isVoltage && isLaserConnected)
             {
@@ -36,7 +37,7 @@ namespace SolteZo.ViewModel
             }
         }
 
-        private async void AsyncShowCommunicationFaultMessage()
+        internal async void AsyncShowCommunicationFaultMessage()
         {
             if (isCommunication && isLaserConnected)
             {
@@ -55,7 +56,7 @@ namespace SolteZo.ViewModel
             }
         }
 
-        private async void AsyncShowUseFaultMessage()
+        internal async void AsyncShowUseFaultMessage()
         {
             if (isUse && isLaserConnected)
             {
@@ -74,7 +75,7 @@ namespace SolteZo.ViewModel
             }
         }
 
-        private async void AsyncOpenOrCloseDevice()
+        internal async void AsyncOpenOrCloseDevice()
         {
             try
             {
@@ -151,11 +152,11 @@ namespace SolteZo.ViewModel
             }
         }
 
-        private async void AsyncShowTemFaultMessage()
+        internal async void AsyncShowTemFaultMessage()
         {
             if (isTem && isLaserConnected)
             {
-                mProtocolManager.SendCommand("RTFS\r\n", null, false);
+                mProtocolManager.SendCommand("RFC 3\r\n", null, false);
                 if (mProtocolManager.mProtocol is SerialProtocol)
                 {
                     faultOccurEvent.WaitOne(ProtocolManager.UartCommandMaxPeriod);

@@ -9,22 +9,16 @@ using Microsoft.Win32;
 using System.Threading;
 using SolteZo.View;
 using System.Diagnostics;
-using SolteZo.Other;
-using SolteZo.Tcp;
 using System.Windows.Media.Media3D;
-using LaserFocus;
 using System.Windows.Interop;
 using System.Windows.Media.Effects;
-using SolteZo.UartProtocol;
 using System.Timers;
 using System.Windows.Controls.Primitives;
 using SolteZo;
-using SolteZo.Definition;
 using DevExpress.Xpf.Charts;
 using ChartControl = DevExpress.Xpf.Charts.ChartControl;
-using Microsoft.Runtime.CompilerServices;
 using System.Security.Policy;
-using LaserFocus.View;
+using System.Threading.Tasks;
 
 namespace SolteZo.ViewModel
 {
@@ -37,11 +31,13 @@ namespace SolteZo.ViewModel
         /// Raised when a light-path fault arrives; the alert is shown only while the light-path
         /// fault flag is set.
         /// </summary>
-        private async void ListenerClient_CarringbackCommandReceived(object sender, EventArgs e)
+        internal async void ListenerClient_CarringbackCommandReceived(object sender, EventArgs e)
         {
             if (isLightPath)
             {
-                await AsyncAction.ShowMessageAsync(lightpathFaultContent);
+                // The RFC 2 reply fills the light-path text; SendCommand returns after it.
+                mProtocolManager.SendCommand("RFC 2\r\n");
+                await AsyncAction.ShowMessageAsync(lightPathFaultContent);
 
             }
         }
@@ -74,7 +70,7 @@ namespace SolteZo.ViewModel
         /// Appends one status snapshot row to the after-sale CSV, with polling paused so the values
         /// are not changed by new commands while the row is built.
         /// </summary>
-        private async void MPollTimer_OnTimedEvent(object sender, ElapsedEventArgs e)
+        public async void SavePresentInfo()
         {
             mPollTimer.Stop();
             gIsSendCommand = false;
@@ -137,10 +133,19 @@ namespace SolteZo.ViewModel
         }
 
         /// <summary>
+        /// Switches the laser's fault output to the other state (WFOUT 1 on, WFOUT 0 off).
+        /// </summary>
+        public void FaultOutputOpen()
+        {
+            IsFaultOutputOpen = !IsFaultOutputOpen;
+            mProtocolManager.SendCommand("WFOUT " + (IsFaultOutputOpen ? "1" : "0") + "\r\n");
+        }
+
+        /// <summary>
         /// Reads the device fault log into a time-stamped text file, reformats each entry with a
         /// date and time, and opens the result in Notepad.
         /// </summary>
-        public async void OnCanSendRegularMessageChanged()
+        public async void ReadFaultInfo()
         {
             // Over a serial link, any port setting whose name lacks 115200 is refused before any
             // command is sent.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 using SolteZo.Model;
-using SolteZo.Properties;
 using log4net;
 using System.Timers;
 using System.Text;
@@ -14,12 +13,9 @@ using System.Linq;
 using DevExpress.Xpf.Charts;
 using Microsoft.Research.DynamicDataDisplay.DataSources;
 using Microsoft.Research.DynamicDataDisplay;
-using Microsoft.Research.DynamicDataDisplay.ViewportRestrictions;
 using System.Windows.Controls;
 using System.ComponentModel;
-using SolteZo.Utils;
 using System.Windows.Interactivity;
-using SolteZo.Controls;
 using System.Windows.Media.Effects;
 using Spire.Xls;
 using System.Windows.Threading;
@@ -1897,5 +1893,89 @@ namespace SolteZo.ViewModel
         private bool isLogin = false;
 
         private string freeCommand;
+        /// <summary>
+        /// A command typed by the user; its raw answer pops up (the isFree reply branch).
+        /// </summary>
+        public string FreeCommand
+        {
+            get { return freeCommand; }
+            set { freeCommand = value; }
+        }
+
+        public void SendFreeCommand()
+        {
+            if (comm != null && comm.IsOpened() && !string.IsNullOrEmpty(freeCommand))
+            {
+                mProtocolManager.SendCommand(freeCommand + "\r\n", null, true);
+            }
+        }
+
+        /// <summary>
+        /// PD lock per module, 0 for the main module and 1 to 32 for the others (RFS 1600-1632).
+        /// </summary>
+        private bool[] gIsPDLocked = new bool[33];
+
+        /// <summary>
+        /// The emission command sent by OpenCloseLaser as "WE " + LightCommand: "Emit" switches the
+        /// light on, "Stop" switches it off.
+        /// </summary>
+        public string LightCommand { get; set; }
+
+        private bool isLaserOpen;
+        /// <summary>
+        /// Whether emission was last switched on.
+        /// </summary>
+        public bool IsLaserOpen
+        {
+            get { return isLaserOpen; }
+            set
+            {
+                if (value != isLaserOpen)
+                {
+                    isLaserOpen = value;
+                    OnPropertyChanged("IsLaserOpen");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The main licence needs no password: RLOCK answered FOREVER or N, which hide the remaining
+        /// time.
+        /// </summary>
+        public bool IsMainRemainDaysForever
+        {
+            get { return RemainDaysVisible == Visibility.Collapsed; }
+        }
+
+        /// <summary>
+        /// Sent as "EXTPW 2 123" instead of "EXTPW 1" when emission is switched on.
+        /// </summary>
+        public bool IsUDPDriver = false;
+
+        /// <summary>
+        /// Sub-station setting sent as "SBWT n" when emission is switched on.
+        /// </summary>
+        public int IsEnableSub = 0;
+
+        /// <summary>
+        /// Configuration scheme activated as "WBWT n" when emission is switched on.
+        /// </summary>
+        private int schemeIndex = 0;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            handler?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Raises a change notification for any property name passed in, without setting a value.
+        /// </summary>
+        public void UpDateProperty(string property)
+        {
+            OnPropertyChanged(property);
+        }
     }
 }

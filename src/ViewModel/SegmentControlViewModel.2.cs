@@ -11,6 +11,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Threading.Tasks;
 using SolteZo.Language;
 using SolteZo.Model;
 using Microsoft.Research.DynamicDataDisplay.Charts;

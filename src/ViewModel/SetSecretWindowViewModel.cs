@@ -15,6 +15,7 @@ namespace SolteZo.ViewModel
     using SolteZo.View;
     using System.Windows.Threading;
     using System.Text.RegularExpressions;
+    using System.Threading.Tasks;
     /// <summary>
     /// 输入密码界面的ViewModel
     /// </summary>

@@ -1,0 +1,25 @@
+using System.Text.RegularExpressions;
+using SolteZo.Model;
+using SolteZo.ViewModel;
+
+namespace SolteZo.View
+{
+    /// <summary>
+    /// The licence check before emission, on the password window. While the main licence is
+    /// forever or time remains it closes as soon as it is shown; otherwise the user enters the
+    /// password (WPWD, or WKEY for a sub licence) and the laser decides.
+    /// </summary>
+    internal class CheckAuthorityWindow : SetSecretWindow
+    {
+        public CheckAuthorityWindow(ProtocolManager pm, string sn, string time, string remainDays, string softVersion, bool isSubSecret, bool mainForever)
+            : base(new SetSecretWindowViewModel(pm, sn, time, remainDays, softVersion, isSubSecret) { isMainSecretForever = mainForever })
+        {
+            // remainDays is "<n><Days>" or "hh:mm" on the last day; any non-zero digit means time
+            // remains.
+            if (mainForever || Regex.IsMatch(remainDays, "[1-9]"))
+            {
+                Loaded += (sender, e) => Close();
+            }
+        }
+    }
+}
