@@ -123,7 +123,7 @@ namespace SolteZo.View
         }
         private void SaveCurve_Click(object sender, RoutedEventArgs e)
         {
-
+            Vm.SaveCurve(int.Parse(Vm.CurveIndexDisplay));
         }
 
         private bool IsBeginToMove = false;
@@ -292,6 +292,12 @@ namespace SolteZo.View
         {
             Vm.SelectPointIndex = (sender as ListView).SelectedIndex;
             DrawLines();
+        }
+
+        private void Clear_Click(object sender, RoutedEventArgs e)
+        {
+            Vm.PointList.Clear();
+            ClearLines();
         }
     }
 }

@@ -45,7 +45,7 @@ namespace SolteZo.View
 
         private void RunCurve_Click(object sender, RoutedEventArgs e)
         {
-            Vm.SendWritePrepareCommand();
+            Vm.RunCurve(false);
         }
 
         private void PreviewCurve_Click(object sender, RoutedEventArgs e)
@@ -145,7 +145,7 @@ namespace SolteZo.View
 
         private void SaveCurve_Click(object sender, RoutedEventArgs e)
         {
-            
+            Vm.SaveCurve(int.Parse(Vm.CurveIndexDisplay));
         }
 
         /// <summary>

@@ -983,7 +983,16 @@ namespace SolteZo.ViewModel
             {
                 win = new SegmentControlWindow(vm);
             }
+            win.Owner = window;
             win.ShowDialog();
+            // A curve run in the window keeps showing after it closes.
+            SegmentHaveRunCurveSource = vm.HaveRunCurveSource;
+            if (SegmentHaveRunCurveSource != null)
+            {
+                SynShowCurveWin = new SynShowCurveWindow(SegmentHaveRunCurveSource,
+                    LanguageService.GetString("curve") + SegmentControlViewModel.RuningCurveIndex, vm.SelectWaveType == 0 ? "‰" : "W");
+                SynShowCurveWin.Show();
+            }
             gIsSendCommand = true;
             mPollTimer.Start();
         }

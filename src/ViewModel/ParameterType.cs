@@ -37,4 +37,14 @@ namespace SolteZo.ViewModel
         /// </summary>
         s = 0, ms = 1, us = 2
     }
+
+    public enum XTimeType
+    {
+        UsUnit = 0, MsUnit = 1, SUnit = 2
+    }
+
+    public enum WaveSelect
+    {
+        Curve = 0
+    }
 }

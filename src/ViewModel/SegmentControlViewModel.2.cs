@@ -241,11 +241,11 @@ namespace SolteZo.ViewModel
 
                         if(!SerialProtocol.IsReadCode)
                         {
-                            // A point-by-point curve always starts with 64 points numbered 1 to
-                            // 64.
+                            // A point-by-point curve always starts with 64 points numbered 0 to
+                            // 63, as the read handler numbers them.
                             for(int i = 0; i < 64; i++)
                             {
-                                PointList.Add(new CurvePoint(i + 1, DefaultValue));
+                                PointList.Add(new CurvePoint(i, DefaultValue));
                             }
                         }
                     }
@@ -1000,7 +1000,7 @@ namespace SolteZo.ViewModel
             }
         }
 
-        public void SendWritePrepareCommand(bool issingle)
+        public void SendWritePrepareCommand(bool issingle = true)
         {
             if(!IsValid)
             {
@@ -1038,7 +1038,7 @@ namespace SolteZo.ViewModel
             IsUpdating = true;
         }
 
-        public void SendReadPrepareCommand(bool issingle)
+        public void SendReadPrepareCommand(bool issingle = true)
         {
             isSingle = issingle;
             IsUpdating = true;
