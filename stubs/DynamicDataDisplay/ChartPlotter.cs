@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using Microsoft.Research.DynamicDataDisplay.Charts;
@@ -64,8 +63,8 @@ namespace Microsoft.Research.DynamicDataDisplay
     /// <summary>
     /// Plot area with a vertical title, a vertical axis on the left and a horizontal axis below.
     /// Graphs in Children fill the plot area, so positions taken relative to a graph are plot
-    /// area positions, which Transform maps to data. MouseNavigation in Children enables wheel
-    /// zoom and left-drag pan; DefaultContextMenu in Children shows a "Fit to view" menu.
+    /// area positions, which Transform maps to data. MouseNavigation and DefaultContextMenu are
+    /// plain markers in Children that callers remove; this stand-in neither pans nor zooms.
     /// </summary>
     [ContentProperty("Children")]
     public class ChartPlotter : Control
@@ -75,9 +74,6 @@ namespace Microsoft.Research.DynamicDataDisplay
         readonly Border titleHost = new Border(), verticalAxisHost = new Border(), horizontalAxisHost = new Border();
         NumericAxis horizontalAxis, verticalAxis;
         DataRect visible = new DataRect(0, 0, 1, 1);
-        bool dragging;
-        Point dragStart;
-        DataRect dragVisible;
 
         public ChartPlotter()
         {
@@ -97,7 +93,7 @@ namespace Microsoft.Research.DynamicDataDisplay
             dataArea.Children.Add(AxisGrid);
             Viewport = new Viewport2D(this);
             MouseNavigation = new MouseNavigation();
-            DefaultContextMenu = new DefaultContextMenu(this);
+            DefaultContextMenu = new DefaultContextMenu();
             Children.CollectionChanged += OnChildrenChanged;
             Children.Add(MouseNavigation);
             Children.Add(DefaultContextMenu);
@@ -168,61 +164,14 @@ namespace Microsoft.Research.DynamicDataDisplay
             {
                 if (item is PointsGraphBase graph) graph.Plotter = null;
                 if (item is VerticalAxisTitle) titleHost.Child = null;
-                else if (item is DefaultContextMenu) ContextMenu = null;
                 else if (item is UIElement element) dataArea.Children.Remove(element);
             }
             foreach (var item in e.NewItems ?? new object[0])
             {
                 if (item is PointsGraphBase graph) graph.Plotter = this;
                 if (item is VerticalAxisTitle title) titleHost.Child = title;
-                else if (item is DefaultContextMenu menu) ContextMenu = menu.Menu;
                 else if (item is UIElement element) dataArea.Children.Add(element);
             }
-        }
-
-        bool Navigates => Children.Contains(MouseNavigation);
-
-        protected override void OnMouseWheel(MouseWheelEventArgs e)
-        {
-            base.OnMouseWheel(e);
-            if (e.Handled || !Navigates) return;
-            var at = Transform.ScreenToData(e.GetPosition(dataArea));
-            double k = e.Delta > 0 ? 0.8 : 1.25;
-            Visible = new DataRect(at.X - (at.X - visible.XMin) * k, at.Y - (at.Y - visible.YMin) * k,
-                visible.Width * k, visible.Height * k);
-            e.Handled = true;
-        }
-
-        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
-        {
-            base.OnMouseLeftButtonDown(e);
-            if (e.Handled || !Navigates) return;
-            dragStart = e.GetPosition(dataArea);
-            dragVisible = visible;
-            dragging = CaptureMouse();
-        }
-
-        protected override void OnMouseMove(MouseEventArgs e)
-        {
-            base.OnMouseMove(e);
-            if (!dragging) return;
-            var p = e.GetPosition(dataArea);
-            var size = dataArea.RenderSize;
-            Visible = new DataRect(dragVisible.XMin - (p.X - dragStart.X) / size.Width * dragVisible.Width,
-                dragVisible.YMin + (p.Y - dragStart.Y) / size.Height * dragVisible.Height,
-                dragVisible.Width, dragVisible.Height);
-        }
-
-        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
-        {
-            base.OnMouseLeftButtonUp(e);
-            if (dragging) ReleaseMouseCapture();
-        }
-
-        protected override void OnLostMouseCapture(MouseEventArgs e)
-        {
-            base.OnLostMouseCapture(e);
-            dragging = false;
         }
 
         protected override int VisualChildrenCount => 1;

@@ -9,23 +9,16 @@ using Microsoft.Research.DynamicDataDisplay.Charts.Axes;
 
 namespace Microsoft.Research.DynamicDataDisplay.Charts
 {
-    /// <summary>Marker child: while it is in ChartPlotter.Children, the wheel zooms and left-drag pans.</summary>
+    /// <summary>Marker child of ChartPlotter; callers remove it to turn mouse navigation off.</summary>
     public sealed class MouseNavigation
     {
         internal MouseNavigation() { }
     }
 
-    /// <summary>Marker child: while it is in ChartPlotter.Children, right-click offers "Fit to view".</summary>
+    /// <summary>Marker child of ChartPlotter; callers remove it to turn the context menu off.</summary>
     public sealed class DefaultContextMenu
     {
-        internal DefaultContextMenu(ChartPlotter plotter)
-        {
-            var fit = new MenuItem { Header = "Fit to view" };
-            fit.Click += (s, e) => plotter.FitToView();
-            Menu = new ContextMenu { Items = { fit } };
-        }
-
-        internal ContextMenu Menu { get; }
+        internal DefaultContextMenu() { }
     }
 
     /// <summary>Title shown rotated left of the vertical axis.</summary>
