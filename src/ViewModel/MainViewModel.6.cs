@@ -28,8 +28,8 @@ namespace SolteZo.ViewModel
     partial class MainViewModel : IValidationExceptionHandler, INotifyPropertyChanged
     {
         /// <summary>
-        /// Raised when a light-path fault arrives; the alert is shown only while the light-path
-        /// fault flag is set.
+        /// Shows the light-path fault detail; the alert is shown only while the light-path fault
+        /// flag is set.
         /// </summary>
         internal async void ListenerClient_CarringbackCommandReceived(object sender, EventArgs e)
         {
