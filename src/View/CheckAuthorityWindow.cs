@@ -7,7 +7,8 @@ namespace SolteZo.View
     /// <summary>
     /// The licence check before emission, on the password window. While the main licence is
     /// forever or time remains it closes as soon as it is shown; otherwise the user enters the
-    /// password (WPWD, or WKEY for a sub licence) and the laser decides.
+    /// password (WPWD, or WKEY for a sub licence) and the laser decides. ShowDialog returns true
+    /// only when the check passed.
     /// </summary>
     internal class CheckAuthorityWindow : SetSecretWindow
     {
@@ -18,8 +19,16 @@ namespace SolteZo.View
             // remains.
             if (mainForever || Regex.IsMatch(remainDays, "[1-9]"))
             {
-                Loaded += (sender, e) => Close();
+                Loaded += (sender, e) => Accept();
             }
+        }
+
+        /// <summary>
+        /// The check passed: ShowDialog returns true.
+        /// </summary>
+        public override void Accept()
+        {
+            DialogResult = true;
         }
     }
 }

@@ -40,8 +40,8 @@ namespace SolteZo.View
         }
 
         /// <summary>
-        /// Replies arrive from the protocol layer, so UI updates are marshalled with
-        /// Dispatcher.Invoke.
+        /// Replies arrive from the protocol layer while the UI thread may be waiting for them, so UI
+        /// updates are handed to it with Dispatcher.BeginInvoke.
         /// </summary>
         private void MProtocol_ProtocolGetEvent(ProtocolItem obj)
         {
@@ -51,19 +51,19 @@ namespace SolteZo.View
                 // Any other value closes the window as unlocked.
                 if (obj.value.Equals("E0") || obj.value.Equals("E1"))
                 {
-                    Application.Current.Dispatcher.Invoke(() =>
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         tips.Text = LanguageService.GetString("Password is Error");
-                    });
+                    }));
                     return;
                 }
                 // The handler is removed first, so later replies are not handled by a window that
                 // is closing.
                 mProtocolManager.mProtocol.ProtocolGetEvent -= MProtocol_ProtocolGetEvent;
-                Application.Current.Dispatcher.Invoke(() =>
+                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     Close();
-                });
+                }));
             }
         }
 

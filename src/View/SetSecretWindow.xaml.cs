@@ -19,6 +19,14 @@ namespace SolteZo.View
             SetSecretWindowVM.mWindow = this;
         }
 
+        /// <summary>
+        /// The laser accepted the password.
+        /// </summary>
+        public virtual void Accept()
+        {
+            Close();
+        }
+
         //确认关闭密码保护
         private void PasswordConfirm_Click(object sender, RoutedEventArgs e)
         {

@@ -39,7 +39,8 @@ namespace SolteZo.View
         }
 
         /// <summary>
-        /// Raised by the protocol layer, so every UI change goes through the Dispatcher.
+        /// Raised by the protocol layer while the UI thread may be waiting for the reply, so every
+        /// UI change is handed to it with Dispatcher.BeginInvoke.
         /// </summary>
         private void MProtocol_ProtocolGetEvent(ProtocolItem obj)
         {
@@ -49,19 +50,19 @@ namespace SolteZo.View
                 // try. Any other value for this command is taken as unlocked.
                 if (obj.value.Equals("E0") || obj.value.Equals("E1"))
                 {
-                    Application.Current.Dispatcher.Invoke(() =>
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         tips.Text = LanguageService.GetString("Password is Error");
-                    });
+                    }));
                     return;
                 }
                 // Unsubscribing before Close means no further reply reaches a window that is
                 // closing.
                 mProtocolManager.mProtocol.ProtocolGetEvent -= MProtocol_ProtocolGetEvent;
-                Application.Current.Dispatcher.Invoke(() =>
+                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     Close();
-                });            
+                }));            
             }
         }
 

@@ -1,5 +1,6 @@
 namespace SolteZo.ViewModel
 {
+    using System.Collections.Generic;
     using System.Threading.Tasks;
 
     /// <summary>
@@ -7,16 +8,39 @@ namespace SolteZo.ViewModel
     /// </summary>
     internal class FaultAlarmViewModel
     {
+        /// <summary>
+        /// The texts of the alarms on screen.
+        /// </summary>
+        static readonly HashSet<string> showing = new HashSet<string>();
+
         public bool IsWarning { get; set; }
 
         public string FaultInfomation { get; set; }
 
         /// <summary>
-        /// The task ends when the alarm is dismissed.
+        /// The task ends when the alarm is dismissed. While an alarm with the same text is on
+        /// screen, no second one is opened.
         /// </summary>
-        public Task ShowDialog()
+        public async Task ShowDialog()
         {
-            return AsyncAction.ShowMessageAsync(FaultInfomation, IsWarning ? "Tip" : "Fault");
+            lock (showing)
+            {
+                if (!showing.Add(FaultInfomation))
+                {
+                    return;
+                }
+            }
+            try
+            {
+                await AsyncAction.ShowMessageAsync(FaultInfomation, IsWarning ? "Tip" : "Fault");
+            }
+            finally
+            {
+                lock (showing)
+                {
+                    showing.Remove(FaultInfomation);
+                }
+            }
         }
     }
 }

@@ -952,10 +952,10 @@ namespace SolteZo.ViewModel
             IsLaserConnected = false;
             StatusContent = LanguageService.GetString("Communication Interface Connection Error");
 
-            // The checks run in order. The TCP check tests for a leading space, so a plain "
+            // The checks run in order. "TCPDisconnect" is ProtocolManager's time-out; a plain "
             // Disconnect" message from the network is caught further down, without closing the
             // link.
-            if (errInfo.Contains(" TCPDisconnect"))
+            if (errInfo.Contains("TCPDisconnect"))
             {
                 if(SNList!= null)
                 {
@@ -972,8 +972,8 @@ namespace SolteZo.ViewModel
                     }
                 }
                 CloseCommWithouUDP();
-                // The text before the first space, the device identifier, is put in front of the
-                // localized timeout message.
+                // The text before the first space is put in front of the localized timeout
+                // message.
                 StatusContent = errInfo.Split(' ')[0] + LanguageService.GetString("TimeOut Close");
             }
             else if (errInfo.Contains("UartDisconnect"))

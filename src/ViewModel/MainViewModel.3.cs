@@ -507,12 +507,16 @@ namespace SolteZo.ViewModel
                                     {
                                         case 1:
                                             isSystem = true;
-                                            // Group 1 starts SystemFault on a background task and
-                                            // sets isAutoSendRFS1. The other groups only raise
-                                            // their flags.
+                                            // Group 1 reads its codes (RFC 1) and starts
+                                            // SystemFault on a background task. The other groups
+                                            // only raise their flags.
                                             TaskEx.Run(() =>
                                             {
                                                 isAutoSendRFS1 = true;
+                                                if (comm != null && comm.IsOpened())
+                                                {
+                                                    mProtocolManager.SendCommand("RFC 1\r\n");
+                                                }
                                                 SystemFault();
                                             });
                                             break;

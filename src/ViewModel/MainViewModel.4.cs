@@ -237,6 +237,7 @@ namespace SolteZo.ViewModel
             IsSystem = false;
             IsBattery = false;
             IsModuleInter = IsEnableInter = IsPowerInter = null;
+            RemainDaysVisible = Visibility.Visible;
         }
 
         /// <summary>
@@ -853,10 +854,15 @@ namespace SolteZo.ViewModel
             // The licence check dialog is modal. LightCommand is read only after it closes.
             View.CheckAuthorityWindow chekAuthority = new View.CheckAuthorityWindow(mProtocolManager, SequenceNum,absoluteTimeStr,RemainDays, 
                 SoftVersion,IsSubSecret,IsMainRemainDaysForever);
-            chekAuthority.ShowDialog();
+            bool? isAuthorized = chekAuthority.ShowDialog();
 
             if (LightCommand == "Emit")
             {
+                // Emission starts only when the licence check passed.
+                if (isAuthorized != true)
+                {
+                    return;
+                }
                 // If GetStyle has not run yet, it runs now. The fixed one-second sleep blocks the
                 // UI thread while the replies arrive.
                 if (!isFirstLogin)
@@ -892,16 +898,7 @@ namespace SolteZo.ViewModel
             if (comm != null && comm.IsOpened() && IsValid)
             {
                 mProtocolManager.SendCommand("WE " + LightCommand + "\r\n");
-            }
-            // IsLaserOpen follows the command that was requested, even when WE was not sent
-            // because the port was closed or IsValid was false.
-            if (LightCommand == "Emit")
-            {
-                IsLaserOpen = true;
-            }
-            else
-            {
-                IsLaserOpen = false;
+                IsLaserOpen = LightCommand == "Emit";
             }
         }
         public void ChangeLanguage()

@@ -716,7 +716,8 @@ namespace SolteZo.ViewModel
                 {
                     // Multi-curve download sends one packet per curve, from packet 16 to packet
                     // 63. Each "11" acknowledgement triggers the next packet, and the one for
-                    // packet 63 ends the transfer.
+                    // packet 63 ends the transfer. The next packet waits for its own reply, which
+                    // this thread reads, so it is sent from a worker task.
                     if(obj.para.Equals("Multi"))
                     {
                         if(obj.value.Equals("11"))
@@ -730,7 +731,7 @@ namespace SolteZo.ViewModel
                             else
                             {
                                 MultiCount++;
-                                DownloadCurve((ushort)32, MultiCount);
+                                TaskEx.Run(() => DownloadCurve((ushort)32, MultiCount));
                             }
                         }
                         else if(obj.value.Equals("EE"))
@@ -928,6 +929,7 @@ namespace SolteZo.ViewModel
                         else
                         {
                             AsyncAction.ShowMessageNoWait(obj.para + LanguageService.GetString("Fail to write command"));
+                            IsUpdating = false;
                         }
                     }
                     else if(obj.para.Contains("RNWAVE "))
@@ -1014,6 +1016,9 @@ namespace SolteZo.ViewModel
                 return;
             }
 
+            // The mode is recorded for DownloadCurve and the read handler, which run when the
+            // device replies.
+            isSingle = issingle;
             if(issingle)
             {
                 IsWritingCode = true;
@@ -1021,6 +1026,7 @@ namespace SolteZo.ViewModel
                 // write reads the spreadsheet instead of PointList, so at least one single save
                 // must come first.
                 SaveCurve(int.Parse(curveIndexDisplay));
+                IsUpdating = true;
                 mProtocolManager.SendCommand(string.Format("WRWAVE {0}\r\n", curveIndexDisplay));
             }
             else
@@ -1030,12 +1036,9 @@ namespace SolteZo.ViewModel
                     MessageBox.Show(LanguageService.GetString("Please plan at least a curve"));
                     return;
                 }
+                IsUpdating = true;
                 mProtocolManager.SendCommand("WRWAVE ALL\r\n");
             }
-            // The mode is recorded for DownloadCurve and the read handler, which run when the
-            // device replies.
-            isSingle = issingle;
-            IsUpdating = true;
         }
 
         public void SendReadPrepareCommand(bool issingle = true)

@@ -263,7 +263,7 @@ namespace SolteZo.ViewModel
                         {
                             mWindow.Dispatcher.Invoke(new Action(() =>
                             {
-                                mWindow.Close();
+                                mWindow.Accept();
                             }));
                         });
                         OnPropertyChanged("CloseWindow");
@@ -298,11 +298,10 @@ namespace SolteZo.ViewModel
                 if (obj.value.Equals("OK"))
                 {
                     IsTipsVisible = Visibility.Hidden;
-                    // Invoke blocks this handler until the UI thread has closed the window. Only
-                    // then are the notices below raised.
-                    mWindow.Dispatcher.Invoke(new Action(() =>
+                    // The UI thread may be waiting for this reply, so the close is handed to it.
+                    mWindow.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        mWindow.Close();
+                        mWindow.Accept();
                     }));
                     // There is no property by this name. The string serves listeners as a signal
                     // that the sub secret was accepted.
