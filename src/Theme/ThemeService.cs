@@ -69,10 +69,10 @@ namespace SolteZo.Theme
             {
                 ThemeChanged();
             }
-            // This changes only the in-memory CfgXmlDoc. Any later AppCfgService lookup reloads
-            // the file and drops the change unless SaveCfg runs first.
+            // The choice is saved to Laser.config, as the language is.
             System.Xml.XmlElement xe = AppCfgService.GetSecondNode(AppCfgService.GetNode("Theme"), "SelectedTheme");
             xe.SetAttribute("Value", themename);
+            AppCfgService.SaveCfg();
         }
         public static event Action ThemeChanged;
         /// <summary>

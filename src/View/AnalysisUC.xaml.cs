@@ -32,6 +32,11 @@ namespace SolteZo.View
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             mAnalysisVm = this.DataContext as AnalysisUCViewModel;
+            // The species box starts on Power, so the power history shows from the start.
+            if (mAnalysisVm != null)
+            {
+                chart.DataSource = mAnalysisVm.PowerCollections;
+            }
         }
 
         private void button_Click(object sender, RoutedEventArgs e)
@@ -300,8 +305,9 @@ namespace SolteZo.View
             else if (comboBox.SelectedIndex > 0)
             {
                 // The channel comes from channelInt on the selected item, not from its position.
-                // This needs comboBoxll to hold ChannelItem objects and to have a selection.
-                int indexmod = (comboBoxll.SelectedItem as ChannelItem).channelInt;
+                // Before a laser has listed its channels (RDN) the main module's, 0, is shown.
+                ChannelItem channel = comboBoxll.SelectedItem as ChannelItem;
+                int indexmod = channel != null ? channel.channelInt : 0;
                 // Channels 0 to 32 map to Tem0Collections through Tem32Collections. Any other
                 // number leaves DataSource unchanged.
                 switch (indexmod)

@@ -413,7 +413,7 @@ namespace SolteZo.ViewModel
 
         public void UpdateSingleCurve(List<int> counts)
         {
-
+            singleTCurveCount = counts;
         }
 
         public void UpdateControlChannelList()

@@ -316,12 +316,18 @@ namespace SolteZo.ViewModel
             if (isLogin)
             {
                 // The bound includes App.gSubDeviceCount, so station 0 plus each sub-device is
-                // queried. Example: 3 sub-devices give stations 0 to 3.
+                // queried. Example: 3 sub-devices give stations 0 to 3. Current rows (RDP) exist
+                // for sub-devices only.
                 for (int nStationIndex = 0; nStationIndex <= App.gSubDeviceCount; ++nStationIndex)
                 {
                     if (comm.IsOpened() && isMutiVisible)
                     {
                         mProtocolManager.SendCommand("RTPOS " + nStationIndex + "\r\n");
+                        mProtocolManager.SendCommand("RPDPOS " + nStationIndex + "\r\n");
+                        if (nStationIndex > 0)
+                        {
+                            mProtocolManager.SendCommand("RDP " + nStationIndex + "\r\n");
+                        }
                     }
                 }
             }
@@ -360,10 +366,16 @@ namespace SolteZo.ViewModel
             if (isMutiVisible)
             {
 
-                // Index 0 is the main unit, so gSubDeviceCount + 1 temperature reads are polled.
+                // Index 0 is the main unit, so gSubDeviceCount + 1 temperature and PD reads are
+                // polled; currents (RI) for sub-devices only.
                 for (byte cnt = 0; cnt < App.gSubDeviceCount + 1; ++cnt)
                 {
                     mPollCommandList.Add("RT " + cnt + "\r\n");
+                    mPollCommandList.Add("RPD " + cnt + "\r\n");
+                    if (cnt > 0)
+                    {
+                        mPollCommandList.Add("RI " + cnt + "\r\n");
+                    }
                 }
             }
             else
@@ -756,7 +768,8 @@ namespace SolteZo.ViewModel
         /// </summary>
         public async void ConnectSelectedLaser()
         {
-            if (selectedClientIndex < 0 || selectedClientIndex >= SNList.Count)
+            // Nothing is done while a link is open (or the server waits for the laser).
+            if (selectedClientIndex < 0 || selectedClientIndex >= SNList.Count || (comm != null && comm.IsOpened()))
             {
                 return;
             }
@@ -1140,7 +1153,10 @@ namespace SolteZo.ViewModel
         /// </summary>
         public void SetBiaCurrent()
         {
-            mProtocolManager.SendCommand("WCBI " + biasCurrentSet.ToString() + "\r\n");
+            if (comm != null && comm.IsOpened() && IsValid)
+            {
+                mProtocolManager.SendCommand("WCBI " + biasCurrentSet.ToString() + "\r\n");
+            }
         }
         /// <summary>
         /// 关闭串口main

@@ -676,6 +676,8 @@ namespace SolteZo.ViewModel
 
             PointList = new AsyncObservableCollection<CurvePoint>(false);
             DrawPoints = new AsyncObservableCollection<Point>(false);
+            // A fresh window starts on the curve type, through the setter.
+            SelectWaveType = 0;
 
             mProtocolManager = pm;
             // Paired with CloseWindow, which removes this handler. Without that call the protocol

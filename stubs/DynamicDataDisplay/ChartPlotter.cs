@@ -61,7 +61,7 @@ namespace Microsoft.Research.DynamicDataDisplay
     }
 
     /// <summary>
-    /// Plot area with a vertical title, a vertical axis on the left and a horizontal axis below.
+    /// Plot area with a vertical title on the left; the axes are kept but not drawn.
     /// Graphs in Children fill the plot area, so positions taken relative to a graph are plot
     /// area positions, which Transform maps to data. MouseNavigation and DefaultContextMenu are
     /// plain markers in Children that callers remove; this stand-in neither pans nor zooms.
@@ -71,34 +71,25 @@ namespace Microsoft.Research.DynamicDataDisplay
     {
         readonly Grid root = new Grid { Background = Brushes.White };
         readonly Grid dataArea = new Grid { ClipToBounds = true };
-        readonly Border titleHost = new Border(), verticalAxisHost = new Border(), horizontalAxisHost = new Border();
-        NumericAxis horizontalAxis, verticalAxis;
+        readonly Border titleHost = new Border();
         DataRect visible = new DataRect(0, 0, 1, 1);
 
         public ChartPlotter()
         {
             root.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            root.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             root.ColumnDefinitions.Add(new ColumnDefinition());
-            root.RowDefinitions.Add(new RowDefinition());
-            root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            Place(titleHost, 0, 0);
-            Place(verticalAxisHost, 1, 0);
-            Place(dataArea, 2, 0);
-            Place(horizontalAxisHost, 2, 1);
+            Place(titleHost, 0);
+            Place(dataArea, 1);
             AddVisualChild(root);
             AddLogicalChild(root);
 
-            AxisGrid = new AxisGrid(this);
-            dataArea.Children.Add(AxisGrid);
+            AxisGrid = new AxisGrid();
             Viewport = new Viewport2D(this);
             MouseNavigation = new MouseNavigation();
             DefaultContextMenu = new DefaultContextMenu();
             Children.CollectionChanged += OnChildrenChanged;
             Children.Add(MouseNavigation);
             Children.Add(DefaultContextMenu);
-            HorizontalAxis = new HorizontalIntegerAxis();
-            VerticalAxis = new VerticalIntegerAxis();
         }
 
         public ObservableCollection<object> Children { get; } = new ObservableCollection<object>();
@@ -115,22 +106,12 @@ namespace Microsoft.Research.DynamicDataDisplay
             {
                 visible = value;
                 foreach (UIElement child in dataArea.Children) child.InvalidateVisual();
-                horizontalAxis?.InvalidateVisual();
-                verticalAxis?.InvalidateVisual();
             }
         }
 
-        public NumericAxis HorizontalAxis
-        {
-            get => horizontalAxis;
-            set { SetAxis(ref horizontalAxis, value, horizontalAxisHost); }
-        }
+        public NumericAxis HorizontalAxis { get; set; }
 
-        public NumericAxis VerticalAxis
-        {
-            get => verticalAxis;
-            set { SetAxis(ref verticalAxis, value, verticalAxisHost); }
-        }
+        public NumericAxis VerticalAxis { get; set; }
 
         /// <summary>Sets Visible to the bounds of all graphs' points; does nothing without points.</summary>
         public void FitToView()
@@ -143,19 +124,10 @@ namespace Microsoft.Research.DynamicDataDisplay
             Visible = new DataRect(w > 0 ? x0 : x0 - 0.5, h > 0 ? y0 : y0 - 0.5, w > 0 ? w : 1, h > 0 ? h : 1);
         }
 
-        void Place(UIElement element, int column, int row)
+        void Place(UIElement element, int column)
         {
             Grid.SetColumn(element, column);
-            Grid.SetRow(element, row);
             root.Children.Add(element);
-        }
-
-        void SetAxis(ref NumericAxis field, NumericAxis value, Border host)
-        {
-            if (field != null) field.Plotter = null;
-            field = value;
-            host.Child = value;
-            if (value != null) value.Plotter = this;
         }
 
         void OnChildrenChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -50,17 +50,9 @@ namespace Microsoft.Research.DynamicDataDisplay.DataSources
         protected void RaiseDataChanged() => DataChanged?.Invoke(this, EventArgs.Empty);
     }
 
-    /// <summary>A source over its own Collection; any change to it raises DataChanged.</summary>
+    /// <summary>A source over an empty collection of its own.</summary>
     public class ObservableDataSource<T> : EnumerableDataSource<T>
     {
-        public ObservableDataSource() : this(new ObservableCollection<T>()) { }
-
-        ObservableDataSource(ObservableCollection<T> collection) : base(collection)
-        {
-            Collection = collection;
-            collection.CollectionChanged += (s, e) => RaiseDataChanged();
-        }
-
-        public ObservableCollection<T> Collection { get; }
+        public ObservableDataSource() : base(new ObservableCollection<T>()) { }
     }
 }

@@ -41,8 +41,6 @@ namespace Spire.Xls
             foreach (IXLWorksheet sheet in book.Worksheets) sheets.Add(new Worksheet(sheet));
         }
 
-        public int Count { get { return sheets.Count; } }
-
         public Worksheet this[int index] { get { return sheets[index]; } }
     }
 

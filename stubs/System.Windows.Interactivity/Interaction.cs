@@ -1,5 +1,5 @@
 // Stands in for Interaction.Behaviors and BehaviorCollection of System.Windows.Interactivity: the attached
-// collection of behaviors of an element; adding one attaches it to that element, removing detaches it.
+// collection of behaviors of an element; adding one attaches it to that element.
 namespace System.Windows.Interactivity
 {
     using System.Collections.ObjectModel;
@@ -35,27 +35,6 @@ namespace System.Windows.Interactivity
             if (item == null) throw new ArgumentNullException("item");
             item.Attach(owner);
             base.InsertItem(index, item);
-        }
-
-        protected override void SetItem(int index, Behavior item)
-        {
-            if (item == null) throw new ArgumentNullException("item");
-            if (item == this[index]) return;
-            this[index].Detach();
-            item.Attach(owner);
-            base.SetItem(index, item);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Detach();
-            base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (Behavior b in this) b.Detach();
-            base.ClearItems();
         }
     }
 }
