@@ -238,6 +238,8 @@ namespace SolteZo.ViewModel
             IsBattery = false;
             IsModuleInter = IsEnableInter = IsPowerInter = null;
             RemainDaysVisible = Visibility.Visible;
+            IsSubSecret = false;
+            SubRemainDaysVisible = Visibility.Collapsed;
         }
 
         /// <summary>
@@ -355,6 +357,7 @@ namespace SolteZo.ViewModel
             mPollCommandList.Add("RLED\r\n");
             mPollCommandList.Add("RATIME\r\n");
             mPollCommandList.Add("RLOCK\r\n");
+            mPollCommandList.Add("RKEY\r\n");
             mPollCommandList.Add("REN\r\n");
             // Only one flow command is added. The new flow-meter protocol takes priority over the
             // multi-module form.
