@@ -62,14 +62,15 @@ namespace SolteZo.Language
                 catch (Exception e)
                 {
                     MessageBox.Show(e.Message);
+                    return;
                 }
             }
             else
             {
                 MessageBox.Show(GetString("Please choose a language"));
+                return;
             }
-            // Subscribers are notified, and the choice is saved, even when loading failed or the
-            // name was empty.
+            // Subscribers are notified, and the choice is saved, only when the language loaded.
             if (LanguageChanged != null)
             {
                 LanguageChanged();

@@ -30,12 +30,12 @@ namespace SolteZo.Model
         public static bool HasNode(string cfgName)
         {
             // Every lookup on the root reloads the file into a new CfgXmlDoc, so unsaved edits
-            // from before are lost. Only the root's direct children are searched. A comment or
-            // text node there makes the XmlElement cast throw.
+            // from before are lost. Only the root's direct children are searched; a comment or
+            // text node there never matches a name.
             CfgXmlDoc = new XmlDocument();
             CfgXmlDoc.Load(XmlFile);
             if (CfgXmlDoc.DocumentElement != null)
-                foreach (XmlElement o in CfgXmlDoc.DocumentElement)
+                foreach (XmlNode o in CfgXmlDoc.DocumentElement)
                     if (o.Name.Equals(cfgName))
                         return true;
             return false;
@@ -49,10 +49,8 @@ namespace SolteZo.Model
         /// <returns>是否存在指定节点</returns>
         public static bool HasChildNode(XmlNode xmlnode,string cfgName)
         {
-            // The reload replaces CfgXmlDoc. Afterwards xmlnode belongs to a document that SaveCfg
-            // no longer writes.
-            CfgXmlDoc = new XmlDocument();
-            CfgXmlDoc.Load(XmlFile);
+            // No reload here: xmlnode stays in the current CfgXmlDoc, so a child added to it is
+            // written by SaveCfg.
             if (xmlnode != null)
                 foreach (XmlNode o in xmlnode.ChildNodes)
                     if (o.Name.Equals(cfgName))
@@ -71,9 +69,9 @@ namespace SolteZo.Model
             CfgXmlDoc.Load(XmlFile);
             if (CfgXmlDoc.DocumentElement != null)
             {
-                foreach (XmlElement o in CfgXmlDoc.DocumentElement)
+                foreach (XmlNode o in CfgXmlDoc.DocumentElement)
                     if (o.Name.Equals(cfgName))
-                        return o;
+                        return (XmlElement)o;
                 // Never returns null. A missing entry throws XmlException with the entry name.
                 throw new XmlException(string.Format(LanguageService.GetString("Missing entry in configuration file!"), cfgName));
             }
@@ -89,9 +87,9 @@ namespace SolteZo.Model
         {
             // Searches one level only and does not reload. A null ele throws
             // NullReferenceException.
-            foreach (XmlElement o in ele.ChildNodes)
+            foreach (XmlNode o in ele.ChildNodes)
                 if (o.Name.Equals(cfgName))
-                    return o;
+                    return (XmlElement)o;
             throw new XmlException(string.Format(LanguageService.GetString("Missing entry in configuration file!"), cfgName));
         }
 

@@ -59,14 +59,16 @@ namespace SolteZo.Model
 
         public static void ClearList()
         {
-            // Adapters are closed but stay in the list, so a later ClearList closes them again.
-            for(int i = 0;i<CommAdapterList.Count;i++)
+            // Close removes an opened adapter from the list itself, so the loop runs from the end;
+            // what is left is cleared after.
+            for(int i = CommAdapterList.Count - 1;i>=0;i--)
             {
                 if(CommAdapterList[i]!=null)
                 {
                     CommAdapterList[i].Close();
                 }
             }
+            CommAdapterList.Clear();
         }
 
         private static readonly List<CommAdapter> CommAdapterList = new List<CommAdapter>();

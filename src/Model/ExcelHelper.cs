@@ -35,7 +35,7 @@ namespace SolteZo.Model
                 //Excel2013 104万多行 16384列
                 //Excel2007 104万多行 16384列
                 //Excel2003 6万多行 256列
-                if (sheet.LastColumn == 65536)
+                if (sheet.LastColumn == 256)
                 {//excel2003的超出行和列的问题
                     return 0;
                 }

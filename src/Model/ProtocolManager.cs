@@ -83,9 +83,9 @@ namespace SolteZo.Model
             // The thread loops on Deserialize, which reads from the blocking stream, so it waits
             // whenever no data has arrived.
             th = new Thread(DeserializeData);
-            // Not a background thread, so it keeps the process alive while IsDeserialize stays
-            // true.
-            th.IsBackground = false;
+            // A background thread, so it never keeps the process alive after the application
+            // exits.
+            th.IsBackground = true;
             th.Start();//开启实时解析数据线程
             mComm = null;
         }
@@ -120,11 +120,10 @@ namespace SolteZo.Model
             {
                 mComm.DataReceived -= Adapter_DataReceived;
             }
-            // A null adapter only detaches the handler and mComm keeps the old reference, so
-            // SendCommand still writes to that adapter.
+            // A null adapter detaches the old one, so SendCommand no longer writes to it.
+            mComm = adapter;
             if (adapter != null)
             {
-                mComm = adapter;
                 mComm.DataReceived += Adapter_DataReceived;
             }
         }

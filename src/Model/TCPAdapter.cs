@@ -180,7 +180,9 @@ namespace SolteZo.Model
         {
             Socket sokConnection = sokConnectionparn as Socket;
             bool Flag = true;
-            string ClientIp = "";
+            // The client IP is known from the start, so cleanup after an error can find this
+            // socket in the dictionaries even when no data came.
+            string ClientIp = (sokConnection.RemoteEndPoint as IPEndPoint).Address.ToString();
             while (Flag)
             {
                 // A new 1024-byte buffer for each receive, because the buffer passed to
@@ -190,18 +192,19 @@ namespace SolteZo.Model
                 int count = -1;
                 try
                 {
-                    // A return of 0 means the peer closed the connection; that case is neither
-                    // reported nor ends the loop.
                     count = sokConnection.Receive(buffer);
                     if (count > 0)
                     {
                         IsReceiving = true;
-                        // The client IP is recorded on the first data so that cleanup after an
-                        // error can find this socket in the dictionaries.
-                        ClientIp = (sokConnection.RemoteEndPoint as IPEndPoint).Address.ToString();
                         NotifyDataRcv(buffer, count);
                         mLog.Debug(BitConverter.ToString(buffer, 0, count));
                         IsReceiving = false;
+                    }
+                    else
+                    {
+                        // A return of 0 means the peer closed the connection, which ends the
+                        // loop as a receive error does.
+                        throw new SocketException((int)SocketError.Disconnecting);
                     }
                 }
                 catch (ThreadAbortException)
@@ -213,9 +216,19 @@ namespace SolteZo.Model
                     Flag = false;
                     if (sokConnection != null)
                     {
-                        // If no data arrived before the error, ClientIp is still empty, so
-                        // CloseClient finds no entry and the socket stays in the dictionary.
-                        CloseClient(ClientIp);
+                        // Only this connection's own entries are removed. When the device has
+                        // connected again, its new connection replaced them and this one ends
+                        // quietly.
+                        lock (dic_ClientSocket)
+                        {
+                            Socket stored;
+                            if (!dic_ClientSocket.TryGetValue(ClientIp, out stored) || stored != sokConnection)
+                            {
+                                sokConnection.Close();
+                                break;
+                            }
+                            CloseClient(ClientIp);
+                        }
                         mLog.Error(e.Message);
                         sokConnection = null;
                         // Uses the local network state to tell a lost device apart from a lost
@@ -311,6 +324,12 @@ namespace SolteZo.Model
                         mLog.Debug(BitConverter.ToString(buffer, 0, count));
                         IsReceiving = false;
                     }
+                    else
+                    {
+                        // A return of 0 means the server closed the connection, which ends the
+                        // loop as a receive error does.
+                        throw new SocketException((int)SocketError.Disconnecting);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -341,21 +360,25 @@ namespace SolteZo.Model
                     if (App.gConnecttedIp.Equals((ServerClient.RemoteEndPoint as IPEndPoint).Address))
                     {
                         string ip = (ServerClient.RemoteEndPoint as IPEndPoint).Address.ToString();
+                        // A device that connects again replaces its old connection, which is
+                        // closed, and its entries are stored before its receive thread starts.
+                        CloseClient(ip);
                         Thread receiveThread = new Thread(ReceiveData);
                         receiveThread.IsBackground = true;
-                        receiveThread.Start(ServerClient);
-                        NotifyClientConnected("Connected");
                         lock (dic_ClientThread)
                         {
-                            // Dictionary.Add throws if the IP is already present, for example when
-                            // the same device connects a second time; the outer catch reports
-                            // that.
                             dic_ClientThread.Add(ip, receiveThread);
                         }
                         lock (dic_ClientSocket)
                         {
                             dic_ClientSocket.Add(ip, ServerClient);
                         }
+                        receiveThread.Start(ServerClient);
+                        NotifyClientConnected("Connected");
+                    }
+                    else
+                    {
+                        ServerClient.Close();
                     }
                 }
                 catch (Exception e)
@@ -381,11 +404,11 @@ namespace SolteZo.Model
                     //向指定IP发送
                     if (AddrWantToSend != null)
                     {
-                        // The new socket is replaced by TryGetValue; the lookup key is the
-                        // endpoint text including the port, while ListenConnecting stores keys as
-                        // the bare IP.
-                        Socket target = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                        if (dic_ClientSocket.TryGetValue(AddrWantToSend.ToString(), out target))
+                        // ListenConnecting stores keys as the bare IP, so the lookup uses the
+                        // address alone, under the lock that guards the dictionary.
+                        Socket target;
+                        lock (dic_ClientSocket)
+                        if (dic_ClientSocket.TryGetValue(AddrWantToSend.Address.ToString(), out target))
                         {
                             if (target.Connected)
                                 target.Send(buffer);
@@ -397,7 +420,7 @@ namespace SolteZo.Model
                         Boradcast(buffer, 0, buffer.Length);
                     }
                 }
-                else if (_mSocket.Connected)
+                else if (_mSocket != null && _mSocket.Connected)
                 {
                     _mSocket.Send(buffer);
                 }
@@ -435,8 +458,9 @@ namespace SolteZo.Model
                            //向指定IP发送
                            if (AddrWantToSend != null)
                            {
-                               Socket target = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                               if (dic_ClientSocket.TryGetValue(AddrWantToSend.ToString(), out target))
+                               Socket target;
+                               lock (dic_ClientSocket)
+                               if (dic_ClientSocket.TryGetValue(AddrWantToSend.Address.ToString(), out target))
                                {
                                    if (target.Connected)
                                        target.Send(buffer);
@@ -447,7 +471,7 @@ namespace SolteZo.Model
                                Boradcast(buffer, 0, buffer.Length);
                            }
                        }
-                       else if (_mSocket.Connected)
+                       else if (_mSocket != null && _mSocket.Connected)
                        {
                            _mSocket.Send(buffer);
                        }
@@ -481,15 +505,14 @@ namespace SolteZo.Model
                            //向指定IP发送
                            if (AddrWantToSend != null)
                            {
-                               Socket target = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                               if (dic_ClientSocket.TryGetValue(AddrWantToSend.ToString(), out target))
+                               Socket target;
+                               lock (dic_ClientSocket)
+                               if (dic_ClientSocket.TryGetValue(AddrWantToSend.Address.ToString(), out target))
                                {
                                    if (target.Connected)
                                    {
                                        target.Send(buffer, offset, count, SocketFlags.None);
-                                       // The log covers the first count bytes from index 0 and
-                                       // ignores offset.
-                                       mLog.Debug(string.Format("send date = {0}", BitConverter.ToString(buffer, 0, count)));
+                                       mLog.Debug(string.Format("send date = {0}", BitConverter.ToString(buffer, offset, count)));
                                    }
                                }
                            }
@@ -546,7 +569,7 @@ namespace SolteZo.Model
                     {
 
                         socketTemp.Send(buffer, offset, count, SocketFlags.None);
-                        mLog.Debug(BitConverter.ToString(buffer, 0, count));
+                        mLog.Debug(BitConverter.ToString(buffer, offset, count));
                     }
                 }
             }

@@ -21,10 +21,10 @@ namespace SolteZo.Model
         public static UInt16 TCPSeq = 1;//TCP协议中的序列号
 
         /// <summary>
-        /// Static and set on every pack, so a reply reports the free flag of the latest packed
-        /// command, not of the command it answers.
+        /// Sequence numbers of the packed commands sent as free commands, so a reply reports the
+        /// free flag of the command it answers. Guarded by the SeqCommandDic lock.
         /// </summary>
-        private static bool isfreeCMD = false;//本机FreeCMD 发送情况
+        private HashSet<UInt16> freeSeqs = new HashSet<UInt16>();//本机FreeCMD 发送情况
         /// <summary>
         /// 存储协议的序列号和对应的命令
         /// </summary>
@@ -78,30 +78,40 @@ namespace SolteZo.Model
                 {
                     UInt16 seq = BitConverter.ToUInt16(left, 0);
                     // Replies whose sequence number is unknown, such as late ones after a retry,
-                    // are ignored.
-                    if (SeqCommandDic.ContainsKey(seq))
+                    // are ignored. The dictionary is read and changed under the lock PackData
+                    // takes, never while a handler runs.
+                    string para = null;
+                    bool isfreeCMD = false;
+                    lock (SeqCommandDic)
                     {
-                        string para = SeqCommandDic[seq];
+                        if (SeqCommandDic.ContainsKey(seq))
+                        {
+                            para = SeqCommandDic[seq];
+                            isfreeCMD = freeSeqs.Contains(seq);
+                        }
+                    }
+                    if (para != null)
+                    {
                         //严格来说不应该在这里判断是否在IsReadCode中
                         if (SerialProtocol.IsReadCode)
                         {
-                            SeqCommandDic.Remove(seq);
+                            lock (SeqCommandDic) SeqCommandDic.Remove(seq);
                             // Read mode skips 4 bytes: the sequence number plus 2 more leading
                             // payload bytes.
                             OnProtocolGet(new ProtocolItem() { para = para, paras = left.Skip(4).ToList(), value = "", isFree = isfreeCMD });
                         }
                         else if (SerialProtocol.IsUpdateCode)
                         {
-                            SeqCommandDic.Remove(seq);
-                            // Each byte is turned into hex without padding, so 0x0A becomes "A"
-                            // and byte boundaries are lost.
-                            OnProtocolGet(new ProtocolItem(para, string.Join("", left.Skip(2).Select(b=>b.ToString("X")).ToArray()), isfreeCMD));
+                            lock (SeqCommandDic) SeqCommandDic.Remove(seq);
+                            // Each byte is turned into two hex digits, so 0x0A becomes "0A" and
+                            // byte boundaries are kept.
+                            OnProtocolGet(new ProtocolItem(para, string.Join("", left.Skip(2).Select(b=>b.ToString("X2")).ToArray()), isfreeCMD));
                         }
                         else
                         {
                             //移除字典中存储的匹配项!
                             if (!para.Contains("RDWAVE ") && !para.Contains("RFRAM"))
-                                SeqCommandDic.Remove(seq);
+                                lock (SeqCommandDic) SeqCommandDic.Remove(seq);
                             OnProtocolGet(new ProtocolItem(para,Encoding.UTF8.GetString(left, 2, left.Length - 2).TrimEnd(new char[]{ '\r', '\n'}).Trim() , isfreeCMD));
                         }
 
@@ -121,7 +131,8 @@ namespace SolteZo.Model
         public void DeleteLazy(string command)
         {
             // The loop stops right after Remove, because going on with the enumeration after
-            // changing the dictionary would throw.
+            // changing the dictionary would throw. PackData's lock keeps it from adding meanwhile.
+            lock (SeqCommandDic)
             foreach (var pair in this.SeqCommandDic)
             {
                 if (pair.Value.Equals(command))
@@ -154,21 +165,20 @@ namespace SolteZo.Model
                             SeqCommandDic.Remove(TCPSeq);
                         }
                         SeqCommandDic.Add(TCPSeq, para);
+                        if (isFree) freeSeqs.Add(TCPSeq); else freeSeqs.Remove(TCPSeq);
                     }
                     PackedData.Clear();
                     PackedData.Add(0xEB);
                     PackedData.Add(0x90);
-                    // The length is the character count plus 2. It matches the UTF-8 byte count
-                    // only for single-byte characters; other text makes the frame fail its length
-                    // or CRC check.
-                    PackedData.AddRange(BitConverter.GetBytes(command.Length + 2));
+                    // The length is the UTF-8 byte count of the command plus 2 for the sequence
+                    // number.
+                    PackedData.AddRange(BitConverter.GetBytes(Encoding.UTF8.GetByteCount(command) + 2));
                     PackedData.AddRange(BitConverter.GetBytes(TCPSeq++));
                     PackedData.AddRange(Encoding.UTF8.GetBytes(command));
                     // Skips the 2 header bytes and the 4 length bytes, so the CRC covers the
                     // sequence number and payload, the same body that Deserialize checks.
                     UInt16 crc = CRC16(PackedData.Skip(6).ToArray());
                     PackedData.AddRange(BitConverter.GetBytes(crc));
-                    isfreeCMD = isFree;
                 }
                 else
                 {
@@ -180,6 +190,7 @@ namespace SolteZo.Model
                             SeqCommandDic.Remove(TCPSeq);
                         }
                         SeqCommandDic.Add(TCPSeq, command);
+                        if (isFree) freeSeqs.Add(TCPSeq); else freeSeqs.Remove(TCPSeq);
                     }
                     PackedData.Clear();
                     PackedData.Add(0xEB);
@@ -191,7 +202,6 @@ namespace SolteZo.Model
                     PackedData.AddRange(data);
                     UInt16 crc = CRC16(PackedData.Skip(6).ToArray());
                     PackedData.AddRange(BitConverter.GetBytes(crc));
-                    isfreeCMD = isFree;
                 }
             }
             catch(Exception e)

@@ -29,9 +29,9 @@ namespace SolteZo.Model
                 currentByte = nextByte;
                 nextByte = s.ReadByte();
             }
-            // The reply is matched to the last command packed; PackedData is null before PackData
-            // runs.
-            OnProtocolGet(new ProtocolItem(PackedData.TrimEnd('\r','\n'), new string(dataBuffer.ToArray()).TrimEnd(),false));
+            // The reply is matched to the last command packed; before PackData runs it is matched
+            // to no command.
+            OnProtocolGet(new ProtocolItem((PackedData ?? "").TrimEnd('\r','\n'), new string(dataBuffer.ToArray()).TrimEnd(),false));
         }
 
         //打包命令,如果是UDP协议，则不需要组合

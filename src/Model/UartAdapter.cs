@@ -174,6 +174,9 @@ namespace SolteZo.Model
                 if (_mSerialPort.IsOpen == false)
                 {
                     _mSerialPort.Open();
+                    // Close detaches the receive handler, so it is attached again (once) here.
+                    _mSerialPort.DataReceived -= OnSerialPortDataReceived;
+                    _mSerialPort.DataReceived += OnSerialPortDataReceived;
                     // Registered only when the port actually opened here, so calling Open again
                     // does not add it twice.
                     CommFactory.AddComm(this);
@@ -215,9 +218,8 @@ namespace SolteZo.Model
             lock (_mSerialPort)
             {
                 _mSerialPort.Write(buffer, offset, count);
-                // Logs the whole buffer, not only offset..count, decoded with the system default
-                // code page.
-                this.mLog.Debug(string.Format("portnum = {0:s},send date = {1:s}", _mSerialPort.PortName, new string(System.Text.Encoding.Default.GetChars(buffer))));
+                // Logs the bytes sent, decoded with the system default code page.
+                this.mLog.Debug(string.Format("portnum = {0:s},send date = {1:s}", _mSerialPort.PortName, new string(System.Text.Encoding.Default.GetChars(buffer, offset, count))));
             }
         }
     }

@@ -131,67 +131,87 @@ namespace SolteZo.Model
         {
 
             mWriteLock.WaitOne();
-            if (AddrWantToSend != null)
+            // The mutex is released even when SendTo throws; the map is read under the lock the
+            // receive threads take when they add to it.
+            try
             {
-                foreach (KeyValuePair<Socket, Dictionary<IPEndPoint, DateTime>> entry in Dic_IPAndSocket)
+                if (AddrWantToSend != null)
                 {
-                    foreach (KeyValuePair<IPEndPoint, DateTime> innerentry in entry.Value)
+                    lock (Dic_IPAndSocket)
+                    foreach (KeyValuePair<Socket, Dictionary<IPEndPoint, DateTime>> entry in Dic_IPAndSocket)
                     {
-                        // Only endpoints already heard by ReceiveData can be sent to; if the
-                        // target has never sent anything, nothing goes out.
-                        if (innerentry.Key.Address.Equals(AddrWantToSend.Address))//找到想要发送的目标地址              
+                        foreach (KeyValuePair<IPEndPoint, DateTime> innerentry in entry.Value)
                         {
-                            byte[] packet = Encoding.UTF8.GetBytes(text);
-                            entry.Key.SendTo(packet, innerentry.Key);
+                            // Only endpoints already heard by ReceiveData can be sent to; if the
+                            // target has never sent anything, nothing goes out.
+                            if (innerentry.Key.Address.Equals(AddrWantToSend.Address))//找到想要发送的目标地址              
+                            {
+                                byte[] packet = Encoding.UTF8.GetBytes(text);
+                                entry.Key.SendTo(packet, innerentry.Key);
+                            }
                         }
                     }
-                }
 
+                }
             }
-            mWriteLock.ReleaseMutex();
+            finally
+            {
+                mWriteLock.ReleaseMutex();
+            }
         }
         public override void WriteLine(String text)
         {
 
             mWriteLock.WaitOne();
-            if (AddrWantToSend != null)
+            try
             {
-                foreach (KeyValuePair<Socket, Dictionary<IPEndPoint, DateTime>> entry in Dic_IPAndSocket)
+                if (AddrWantToSend != null)
                 {
-                    foreach (KeyValuePair<IPEndPoint, DateTime> innerentry in entry.Value)
+                    lock (Dic_IPAndSocket)
+                    foreach (KeyValuePair<Socket, Dictionary<IPEndPoint, DateTime>> entry in Dic_IPAndSocket)
                     {
-                        if (innerentry.Key.Address.Equals(AddrWantToSend.Address))//找到想要发送的目标地址
+                        foreach (KeyValuePair<IPEndPoint, DateTime> innerentry in entry.Value)
                         {
-                            // The newline is appended on each match, so a second matching endpoint
-                            // gets "text\n\n".
-                            text += "\n";
-                            byte[] packet = Encoding.UTF8.GetBytes(text);
-                            entry.Key.SendTo(packet, innerentry.Key);
+                            if (innerentry.Key.Address.Equals(AddrWantToSend.Address))//找到想要发送的目标地址
+                            {
+                                // Each matching endpoint gets the text with one newline.
+                                byte[] packet = Encoding.UTF8.GetBytes(text + "\n");
+                                entry.Key.SendTo(packet, innerentry.Key);
+                            }
                         }
                     }
                 }
             }
-            mWriteLock.ReleaseMutex();
+            finally
+            {
+                mWriteLock.ReleaseMutex();
+            }
         }
 
         public override void WriteData(byte[] buffer, int offset, int count)
         {
             mWriteLock.WaitOne();
-            if (AddrWantToSend != null)
+            try
             {
-                foreach (KeyValuePair<Socket, Dictionary<IPEndPoint, DateTime>> entry in Dic_IPAndSocket)
+                if (AddrWantToSend != null)
                 {
-                    foreach (KeyValuePair<IPEndPoint, DateTime> innerentry in entry.Value)
+                    lock (Dic_IPAndSocket)
+                    foreach (KeyValuePair<Socket, Dictionary<IPEndPoint, DateTime>> entry in Dic_IPAndSocket)
                     {
-                        if (innerentry.Key.Address.Equals(AddrWantToSend.Address))//找到想要发送的目标地址
+                        foreach (KeyValuePair<IPEndPoint, DateTime> innerentry in entry.Value)
                         {
-                            // offset and count are not used; the whole buffer is sent.
-                            entry.Key.SendTo(buffer, innerentry.Key);
+                            if (innerentry.Key.Address.Equals(AddrWantToSend.Address))//找到想要发送的目标地址
+                            {
+                                entry.Key.SendTo(buffer, offset, count, SocketFlags.None, innerentry.Key);
+                            }
                         }
                     }
                 }
             }
-            mWriteLock.ReleaseMutex();
+            finally
+            {
+                mWriteLock.ReleaseMutex();
+            }
         }
         //发送到广播地址
         public override void Broadcast(String buffer)
@@ -246,33 +266,39 @@ namespace SolteZo.Model
             string addastr = "";
 
             EndPoint ep = new IPEndPoint(IPAddress.None, 0);//通过ep检查发送方是否在套接字连接
+            Task task = null;
             while (FlagListen)
             {
                 try
                 {
                     IsReceiving = true;
-                    // A placeholder endpoint; ReceiveFrom overwrites ep with the real sender.
-                    IPEndPoint ipEndPointTemp = new IPEndPoint(IPAddress.Parse("192.168.0.10"), (Int32)8888);
-                    ep = (EndPoint)ipEndPointTemp;
                     // ReceiveFrom blocks, so it runs in a task to let WaitAny bound the wait at
-                    // 30000 ms. A task that timed out keeps blocking and can still complete later.
-                    Task task = TaskEx.Run(() =>
+                    // 30000 ms. A task that timed out keeps blocking and is waited on again in the
+                    // next pass; a new one starts only after it has completed.
+                    if (task == null || task.IsCompleted)
                     {
-                        byte[] data = new byte[256];
-                        Int32 recv = socketBoardCast.ReceiveFrom(data, ref ep);
-                        NotifyDataRcv(data, recv);
-                        lock (Dic_IPAndSocket)
+                        // A placeholder endpoint; ReceiveFrom overwrites ep with the real sender.
+                        IPEndPoint ipEndPointTemp = new IPEndPoint(IPAddress.Parse("192.168.0.10"), (Int32)8888);
+                        ep = (EndPoint)ipEndPointTemp;
+                        task = TaskEx.Run(() =>
                         {
-                            if (!IsDicContainIp(ep as IPEndPoint))
-                                Dic_IPAndSocket[socketBoardCast].Add(ep as IPEndPoint, DateTime.Now);
+                            byte[] data = new byte[256];
+                            Int32 recv = socketBoardCast.ReceiveFrom(data, ref ep);
+                            NotifyDataRcv(data, recv);
+                            lock (Dic_IPAndSocket)
+                            {
+                                if (!IsDicContainIp(ep as IPEndPoint))
+                                    Dic_IPAndSocket[socketBoardCast].Add(ep as IPEndPoint, DateTime.Now);
 
-                            addastr = (ep as IPEndPoint).Address.ToString();
-                        }
-                    });
+                                addastr = (ep as IPEndPoint).Address.ToString();
+                            }
+                        });
+                    }
                     // Index 1 is the delay, so 1 means no datagram arrived within 30 s; the
                     // staleness check still runs so silent devices get reported.
                     if (Task.WaitAny(new Task[] { task, TaskEx.Delay(30000) }) == 1)
                     {
+                        lock (Dic_IPAndSocket)
                         foreach (KeyValuePair<IPEndPoint, DateTime> entry in Dic_IPAndSocket[socketBoardCast])
                         {
                             if (App.gConnecttedIp != null)
@@ -287,8 +313,10 @@ namespace SolteZo.Model
                         continue;
                     }
                     // Refreshes the sender's last-seen time, so an endpoint that keeps sending
-                    // never passes the 30 s check.
+                    // never passes the 30 s check. The map is changed and read under its lock.
+                    lock (Dic_IPAndSocket)
                     Dic_IPAndSocket[socketBoardCast][ep as IPEndPoint] = DateTime.Now;
+                    lock (Dic_IPAndSocket)
                     foreach (KeyValuePair<IPEndPoint, DateTime> entry in Dic_IPAndSocket[socketBoardCast])
                     {
                         if (App.gConnecttedIp != null)

@@ -58,13 +58,15 @@ namespace SolteZo.Theme
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message);
+                    return;
                 }
             }
             else
             {
                 MessageBox.Show(LanguageService.GetString("Please choose a theme!"));//请选择一个主题
+                return;
             }
-            // Raised even when the name was empty or loading failed.
+            // Raised, and the choice saved, only when the theme loaded.
             if (ThemeChanged != null)
             {
                 ThemeChanged();

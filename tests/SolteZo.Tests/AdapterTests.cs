@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using SolteZo.Model;
 using Xunit;
 
@@ -54,6 +56,42 @@ namespace SolteZo.Tests
             Assert.Equal("English", AppCfgService.GetNode("Language").GetAttribute("Value"));
             Assert.Equal("115200:NONE:8:1:NONE", AppCfgService.GetSecondNode(AppCfgService.GetNode("Comms"), "Uart").GetAttribute("Description"));
             Assert.Contains("<Uart Description=", File.ReadAllText(Path.Combine(TestEnv.Dir, "Laser.config")));
+
+            var comms = AppCfgService.GetNode("Comms");
+            Assert.False(AppCfgService.HasChildNode(comms, "TCPClient"));
+            AppCfgService.AddNode(comms, "TCPClient").SetAttribute("Description", "TCP Client:127.0.0.1:6003");
+            AppCfgService.SaveCfg();
+            Assert.True(AppCfgService.HasChildNode(AppCfgService.GetNode("Comms"), "TCPClient"));
+        }
+
+        /// <summary>
+        /// A send that throws (here on a closed socket) still releases the write lock, so a
+        /// later send from another thread runs. Nothing goes out on the network.
+        /// </summary>
+        [Fact]
+        public void UdpSendThatThrowsReleasesWriteLock()
+        {
+            var udp = (UdpAdapter)CommFactory.Create("UDP Server:" + TestEnv.FreePort());
+            TestEnv.KeepAlive.Add(udp);
+            var closed = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            closed.Close();
+            var target = new IPEndPoint(IPAddress.Loopback, TestEnv.FreePort());
+            lock (UdpAdapter.Dic_IPAndSocket)
+                UdpAdapter.Dic_IPAndSocket[closed] = new Dictionary<IPEndPoint, DateTime> { { target, DateTime.Now } };
+            try
+            {
+                udp.AddrWantToSend = target;
+                Assert.ThrowsAny<Exception>(() => udp.WriteData("RSN\r\n"));
+                var second = new Thread(() => Assert.ThrowsAny<Exception>(() => udp.WriteData("RSN\r\n")));
+                second.IsBackground = true;
+                second.Start();
+                Assert.True(second.Join(3000), "the write lock was never released");
+            }
+            finally
+            {
+                lock (UdpAdapter.Dic_IPAndSocket)
+                    UdpAdapter.Dic_IPAndSocket.Remove(closed);
+            }
         }
 
         /// <summary>

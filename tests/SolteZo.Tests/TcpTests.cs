@@ -44,9 +44,11 @@ namespace SolteZo.Tests
             // Discovery fills this map; the adapter sends the entry for its local address first.
             UdpAdapter.Dic_IpAndMac[IPAddress.Loopback] = "00-11-22-33-44-55";
 
-            // Its parsing thread is a foreground thread that never ends; the test host still
-            // exits, since it ends the process itself after the run.
+            // Its parsing thread never ends; it is a background thread, so it keeps no process
+            // alive.
             var pm = new ProtocolManager(ProtocolStyle.TCPPro);
+            bool? parserInBackground = null;
+            pm.mProtocol.ProtocolGetEvent += i => parserInBackground = Thread.CurrentThread.IsBackground;
             var comm = (TcpAdapter)CommFactory.Create("TCP Client:127.0.0.1:" + port);
             var errors = new BlockingCollection<string>();
             comm.CommAdapterError += (sender, err) => errors.Add(err);
@@ -80,6 +82,7 @@ namespace SolteZo.Tests
             var item = TestEnv.Next(replies);
             Assert.Equal("RPW", item.para);
             Assert.Equal("RPW 50.0", item.value);
+            Assert.True(parserInBackground);
 
             foreach (var text in new[] { "Forced to Disconnect", "Laser Out" })
             {
@@ -124,6 +127,32 @@ namespace SolteZo.Tests
             Assert.Equal("40", item.value);
             Thread.Sleep(100);
             Assert.Empty(items);
+        }
+
+        /// <summary>
+        /// In update-code mode (a waveform download) every payload byte of a reply is given as
+        /// two hex digits, so the bytes 0A 01 11 stay apart.
+        /// </summary>
+        [Fact]
+        public void UpdateModeReplyGivesTwoHexDigitsPerByte()
+        {
+            try
+            {
+                SerialProtocol.IsUpdateCode = true;
+                var p = new TCPProtocol();
+                var s = new BlockingCircularStream(ProtocolManager.DefaultCircularBufferSize);
+                var items = TestEnv.Parse(p, s);
+                p.PackData("Multi", new byte[] { 0x01 }.ToList());
+                ushort seq = BitConverter.ToUInt16(p.PackedData.ToArray(), 6);
+                TestEnv.Write(s, TestEnv.Frame(seq, "\n\u0001\u0011"));
+                var item = TestEnv.Next(items);
+                Assert.Equal("Multi", item.para);
+                Assert.Equal("0A0111", item.value);
+            }
+            finally
+            {
+                SerialProtocol.IsUpdateCode = false;
+            }
         }
 
         /// <summary>

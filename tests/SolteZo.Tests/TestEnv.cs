@@ -19,7 +19,7 @@ namespace SolteZo.Tests
     /// <summary>
     /// Shared setup and small helpers. Init writes the test's own Laser.config into run/ beside
     /// the test assembly and makes that the current directory before AppCfgService first
-    /// computes its path.
+    /// computes its path. The file carries comments, as a hand-edited one does.
     /// </summary>
     internal static class TestEnv
     {
@@ -39,7 +39,9 @@ namespace SolteZo.Tests
             File.WriteAllText(Path.Combine(Dir, "Laser.config"),
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
                 "<Laser>\n" +
+                "  <!-- times in ms -->\n" +
                 "  <TimeList>\n" +
+                "    <!-- serial -->\n" +
                 "    <UartCommandReflectCount Value=\"3\" />\n" +
                 "    <UartCommandMaxPeriod Value=\"1000\" />\n" +
                 "    <TCPIPEachCommandPeriod Value=\"10\" />\n" +
