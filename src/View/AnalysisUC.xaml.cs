@@ -176,9 +176,10 @@ namespace SolteZo.View
                     }
                 }
             }
-            // Positions 1 to 32 pick the matching TemNCollections whatever the species box shows.
-            // Positions above 32, and -1 when nothing is selected, leave DataSource unchanged.
-            if (indexll > 0)
+            // While the species box shows temperature, positions 1 to 32 pick the matching
+            // TemNCollections; with power shown the chart stays on power. Positions above 32, and
+            // -1 when nothing is selected, leave DataSource unchanged.
+            if (indexll > 0 && comboBoxSpecies.SelectedIndex > 0)
             {
                 switch (indexll)
                 {

@@ -135,6 +135,9 @@ namespace SolteZo.View
             // The dragged point is chosen once, at press time. Later moves reuse this index.
             MovePointIndex = Vm.ReturnPointIndex(x, y);
             IsBeginToMove = true;
+            // The chart holds the mouse until mouse-up, so a release outside it still ends the
+            // drag.
+            plotter.CaptureMouse();
             // Handled stops the press from reaching the plotter.
             e.Handled = true;
         }
@@ -149,8 +152,8 @@ namespace SolteZo.View
                 if (Vm.SelectWaveType == (int)WaveSelect.Curve && Vm.PointList.Count != 0)
                 {
                     // X must stay strictly between the neighbours' PointNum values so the list
-                    // stays ordered by X.
-                    if ((MovePointIndex == 0 && (x < Vm.PointList[MovePointIndex + 1].PointNum)) ||
+                    // stays ordered by X. A lone point has no neighbour and moves freely.
+                    if ((MovePointIndex == 0 && (Vm.PointList.Count == 1 || x < Vm.PointList[MovePointIndex + 1].PointNum)) ||
                         ((MovePointIndex == Vm.PointList.Count - 1) && (x > Vm.PointList[MovePointIndex - 1].PointNum)) ||
                         ((MovePointIndex > 0 && MovePointIndex < Vm.PointList.Count - 1) && ((x > Vm.PointList[MovePointIndex - 1].PointNum) && (x < Vm.PointList[MovePointIndex + 1].PointNum))))
                     {
@@ -220,6 +223,7 @@ namespace SolteZo.View
         {
             TipsPos.Visibility = Visibility.Hidden;
             IsBeginToMove = false;
+            plotter.ReleaseMouseCapture();
         }
 
         private void MarkerGraph_MouseEnter(object sender, MouseEventArgs e)

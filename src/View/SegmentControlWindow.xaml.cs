@@ -158,6 +158,9 @@ namespace SolteZo.View
             double Y = plotter.Transform.ScreenToData(e.GetPosition(MarkerGraph)).Y;
             MovePointIndex = Vm.ReturnPointIndex(X, Y);
             IsBeginToMove = true;
+            // The chart holds the mouse until mouse-up, so a release outside it still ends the
+            // drag.
+            plotter.CaptureMouse();
             e.Handled = true;
         }
 
@@ -175,8 +178,8 @@ namespace SolteZo.View
                     {
                         // For wave type 0 a dragged point must stay strictly between its
                         // neighbours' PointNum. Dragging it onto or past a neighbour removes the
-                        // point.
-                        if ((MovePointIndex == 0 && X < Vm.PointList[MovePointIndex + 1].PointNum) //等于第一个的时候
+                        // point. A lone point has no neighbour and moves freely.
+                        if ((MovePointIndex == 0 && (Vm.PointList.Count == 1 || X < Vm.PointList[MovePointIndex + 1].PointNum)) //等于第一个的时候
                             || (MovePointIndex == Vm.PointList.Count - 1 && X > Vm.PointList[MovePointIndex - 1].PointNum)   //等于最后一个的时候
                             || (MovePointIndex > 0 && MovePointIndex < Vm.PointList.Count - 1 && X > Vm.PointList[MovePointIndex - 1].PointNum && X < Vm.PointList[MovePointIndex + 1].PointNum))//中间的时候
                         {
@@ -255,6 +258,7 @@ namespace SolteZo.View
         {
             TipsPos.Visibility = System.Windows.Visibility.Hidden;
             IsBeginToMove = false;
+            plotter.ReleaseMouseCapture();
         }
 
         private void MarkerGraph_MouseEnter(object sender, MouseEventArgs e)

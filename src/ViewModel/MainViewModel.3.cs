@@ -76,11 +76,11 @@ namespace SolteZo.ViewModel
                         else
                         {
                             // A password write answering COUNTOUT leaves the status line
-                            // unchanged. Any other unexpected answer is reported with the command
+                            // unchanged. Any other unexpected answer is reported after the command
                             // name.
                             if (!(obj.para.Contains("WPWD") && obj.value.Equals("COUNTOUT")))
                             {
-                                StatusContent = commandstr + LanguageService.GetString("Disable to recognize value") + obj.para;
+                                StatusContent = commandstr + LanguageService.GetString("Disable to recognize value") + obj.value;
                             }
                         }
                     }

@@ -496,8 +496,11 @@ namespace SolteZo.ViewModel
         {
             // Ping.Send blocks the caller until a reply arrives or the default timeout passes. Any
             // status other than Success counts as unreachable.
-            Ping ping = new Ping();
-            PingReply pr = ping.Send(ip);
+            PingReply pr;
+            using (Ping ping = new Ping())
+            {
+                pr = ping.Send(ip);
+            }
             if (pr.Status == IPStatus.Success)
             {
                 return true;
@@ -643,9 +646,7 @@ namespace SolteZo.ViewModel
             UdpServer.CommAdapterError += new CommAdapter.CommAdapterErrorHandler(UdpServer_CommAdapterError);
             if (!UdpServer.Open())
             {
-                // This removes Comm_CommAdapterError, although UdpServer_CommAdapterError was the
-                // handler added above.
-                UdpServer.CommAdapterError -= new CommAdapter.CommAdapterErrorHandler(Comm_CommAdapterError);
+                UdpServer.CommAdapterError -= new CommAdapter.CommAdapterErrorHandler(UdpServer_CommAdapterError);
                 StatusContent = string.Format(LanguageService.GetString("Open failed"), SolteZo.Language.LanguageService.GetString("UDP Server"));
                 UdpServer = null;
             }
@@ -674,9 +675,7 @@ namespace SolteZo.ViewModel
             if (UdpServer != null && UdpServer.IsOpened()) 
             {
                 UdpServer.Close();
-                // The error handler is added again after Close. Each open-then-close cycle adds
-                // one more subscription.
-                UdpServer.CommAdapterError += new CommAdapter.CommAdapterErrorHandler(UdpServer_CommAdapterError); 
+                UdpServer.CommAdapterError -= new CommAdapter.CommAdapterErrorHandler(UdpServer_CommAdapterError); 
             }
         }
 
@@ -684,13 +683,17 @@ namespace SolteZo.ViewModel
         {
             string[] errItem = errInfo.Split(' ');
             // Error text is expected to start with the IP address, followed by a space. Only the
-            // first SN entry that contains that IP is removed.
-            foreach (string tempIp in SNList)
+            // first SN entry that contains that IP is removed. The list is locked as the discovery
+            // replies lock it to add.
+            lock (SNList)
             {
-                if (tempIp.Contains(errItem[0]))
+                foreach (string tempIp in SNList)
                 {
-                    SNList.Remove(tempIp);
-                    break;
+                    if (tempIp.Contains(errItem[0]))
+                    {
+                        SNList.Remove(tempIp);
+                        break;
+                    }
                 }
             }
             StatusContent = errItem[0] + SolteZo.Language.LanguageService.GetString("Laser Out");
@@ -983,9 +986,9 @@ namespace SolteZo.ViewModel
             // segment-control traffic.
             gIsSendCommand = false;
             mPollTimer.Stop();
-            // ratedPower must be an integer string, or int.Parse throws. In that case polling
-            // stays stopped, because the restart is never reached.
-            SegmentControlViewModel vm = new SegmentControlViewModel(mProtocolManager, int.Parse(ratedPower),
+            // A rated power not read yet (empty after a reset) is passed as 0, so the window still
+            // opens and polling restarts after it.
+            SegmentControlViewModel vm = new SegmentControlViewModel(mProtocolManager, int.TryParse(ratedPower, out int ratePower) ? ratePower : 0,
                 SequenceNum, isFix, SoftVersion.Equals("V8.0.0") ? "100A" : "100B");
             Window win ;
             if (isFix)

@@ -74,60 +74,69 @@ namespace SolteZo.ViewModel
         {
             mPollTimer.Stop();
             gIsSendCommand = false;
-            var dir = Directory.GetCurrentDirectory() + "\\AfterSaleInfo";
-            if (!Directory.Exists(dir))
+            try
             {
-                Directory.CreateDirectory(dir);
+                var dir = Directory.GetCurrentDirectory() + "\\AfterSaleInfo";
+                if (!Directory.Exists(dir))
+                {
+                    Directory.CreateDirectory(dir);
+                }
+                var filename = dir + "\\Info.csv";
+                // The header is written only when the file is first created, so later snapshots append
+                // rows under the same columns.
+                var isNeedHeader = !File.Exists(filename);
+                using (StreamWriter sw = new StreamWriter(filename, true, Encoding.Default))
+                {
+                    if (isNeedHeader)
+                    {
+                        sw.WriteLine("时间,软件版本号,上位机版本号,序列号,产品号,电流1,电流2,电流3,电流4,电流5,电流6,电流7,电流8," +
+                            "电流报警,PD1,报警,PD2,报警,PD3,报警,PD4,报警,PD总报警," +
+                            "温度1,报警,温度2,报警,温度3,报警,温度4,报警,QBH报警,电压报警,互锁-水冷机报警,报警码");
+                    }
+                    // The leading apostrophe keeps the timestamp as text when the file is opened in a
+                    // spreadsheet.
+                    var writestring = "'" + DateTime.Now.ToString("G") + "," + SoftVersion + "," + computerVersion + "," + sequenceNum + "," +
+                        productNum + ",";
+                    // The eight currents fill the columns from current 1 to current 8; Currents must
+                    // hold at least eight entries.
+                    for (int i = 0; i < 8; i++)
+                    {
+                        writestring += Currents[i] + ",";
+                    }
+                    writestring += (isCurrentShield ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
+                    // Each of the four PD readings is followed by its own alarm column, so value and
+                    // alarm alternate as in the header.
+                    for (int i = 0; i < 4; i++)
+                    {
+                        writestring += PDValues[i] + ",";
+                        writestring += (IsPDAlarmShields[i] ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
+                    }
+                    // Index 4 of IsPDAlarmShields is the overall PD alarm, so that array needs five
+                    // entries.
+                    writestring += (IsPDAlarmShields[4] ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
+                    // The four temperatures follow the same value-then-alarm pattern as the PD
+                    // readings.
+                    for (int i = 0; i < 4; i++)
+                    {
+                        writestring += TValues[i] + ",";
+                        writestring += (IsTAlarmShields[i] ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
+                    }
+                    writestring += (isQBHAlarm ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
+                    writestring += (isVoltageAlarm ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
+                    writestring += (isWaterColdAlarm ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
+                    // The alarm code is the last column, with no trailing comma.
+                    writestring += alarmCode;
+                    sw.WriteLine(writestring);
+                }
+                // Polling resumes only after the message is dismissed.
+                await AsyncAction.ShowMessageAsync(filename + LanguageService.GetString("Save successfully"));
             }
-            var filename = dir + "\\Info.csv";
-            // The header is written only when the file is first created, so later snapshots append
-            // rows under the same columns.
-            var isNeedHeader = !File.Exists(filename);
-            using (StreamWriter sw = new StreamWriter(filename, true, Encoding.Default))
+            catch (Exception ex)
             {
-                if (isNeedHeader)
-                {
-                    sw.WriteLine("时间,软件版本号,上位机版本号,序列号,产品号,电流1,电流2,电流3,电流4,电流5,电流6,电流7,电流8," +
-                        "电流报警,PD1,报警,PD2,报警,PD3,报警,PD4,报警,PD总报警," +
-                        "温度1,报警,温度2,报警,温度3,报警,温度4,报警,QBH报警,电压报警,互锁-水冷机报警,报警码");
-                }
-                // The leading apostrophe keeps the timestamp as text when the file is opened in a
-                // spreadsheet.
-                var writestring = "'" + DateTime.Now.ToString("G") + "," + SoftVersion + "," + computerVersion + "," + sequenceNum + "," +
-                    productNum + ",";
-                // The eight currents fill the columns from current 1 to current 8; Currents must
-                // hold at least eight entries.
-                for (int i = 0; i < 8; i++)
-                {
-                    writestring += Currents[i] + ",";
-                }
-                writestring += (isCurrentShield ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
-                // Each of the four PD readings is followed by its own alarm column, so value and
-                // alarm alternate as in the header.
-                for (int i = 0; i < 4; i++)
-                {
-                    writestring += PDValues[i] + ",";
-                    writestring += (IsPDAlarmShields[i] ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
-                }
-                // Index 4 of IsPDAlarmShields is the overall PD alarm, so that array needs five
-                // entries.
-                writestring += (IsPDAlarmShields[4] ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
-                // The four temperatures follow the same value-then-alarm pattern as the PD
-                // readings.
-                for (int i = 0; i < 4; i++)
-                {
-                    writestring += TValues[i] + ",";
-                    writestring += (IsTAlarmShields[i] ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
-                }
-                writestring += (isQBHAlarm ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
-                writestring += (isVoltageAlarm ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
-                writestring += (isWaterColdAlarm ? LanguageService.GetString("Shielded") : LanguageService.GetString("Unshielded")) + ",";
-                // The alarm code is the last column, with no trailing comma.
-                writestring += alarmCode;
-                sw.WriteLine(writestring);
+                // A failed save, such as a CSV held open by a spreadsheet program, is reported
+                // instead of the success message, and polling resumes all the same.
+                await AsyncAction.ShowMessageAsync(ex.Message);
             }
-            // Polling resumes only after the message is dismissed.
-            await AsyncAction.ShowMessageAsync(filename + LanguageService.GetString("Save successfully"));
             gIsSendCommand = true;
             mPollTimer.Start();
         }
@@ -179,46 +188,56 @@ namespace SolteZo.ViewModel
                 tip.Show();
             }));
 
-            // The wait and reformatting run off the UI thread so the busy prompt keeps animating.
-            await TaskEx.Run(() =>
+            try
             {
-                Thread.Sleep(BOARDCAST_INTERNAL);
-                // A second time-stamped name is built for the temporary output; it replaces the
-                // raw file afterwards.
-                var errorPath = dir + string.Format("\\TroubleInfo{0}.txt", DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"));
-                using (var rd = new StreamReader(troubleInfoFileName, true))
+                // The wait and reformatting run off the UI thread so the busy prompt keeps animating.
+                await TaskEx.Run(() =>
                 {
-                    using (var sw = new StreamWriter(errorPath, false))
+                    Thread.Sleep(BOARDCAST_INTERNAL);
+                    // A second time-stamped name is built for the temporary output; it replaces the
+                    // raw file afterwards.
+                    var errorPath = dir + string.Format("\\TroubleInfo{0}.txt", DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"));
+                    using (var rd = new StreamReader(troubleInfoFileName, true))
                     {
-                        while (!rd.EndOfStream)
+                        using (var sw = new StreamWriter(errorPath, false))
                         {
-                            // Each raw line is space-separated: fields 0 to 5 form the date and
-                            // time, and the rest is the fault text.
-                            var text = rd.ReadLine().Trim().Split(' ');
-                            // A field 7 below 10 gets a leading zero, so 5 becomes 05; a
-                            // non-numeric field 7 throws here.
-                            if (text.Length > 7 && Convert.ToInt32(text[7]) < 10)
+                            while (!rd.EndOfStream)
                             {
-                                text[7] = text[7].PadLeft(2, '0');
+                                // Each raw line is space-separated: fields 0 to 5 form the date and
+                                // time, and the rest is the fault text.
+                                var text = rd.ReadLine().Trim().Split(' ');
+                                // A field 7 below 10 gets a leading zero, so 5 becomes 05; a
+                                // non-numeric field 7 is kept as it is.
+                                if (text.Length > 7 && int.TryParse(text[7], out int code) && code < 10)
+                                {
+                                    text[7] = text[7].PadLeft(2, '0');
+                                }
+                                // Lines with six fields or fewer are dropped. For example, "24 3 7 9 5
+                                // 2 E 5" becomes "24-03-07 09:05:02  E05".
+                                if (text.Length > 6)
+                                    sw.WriteLine(string.Format("{0}-{1}-{2} {3}:{4}:{5}  {6}", text[0].PadLeft(2, '0'), text[1].PadLeft(2, '0'), text[2].PadLeft(2, '0'), text[3].PadLeft(2, '0'), text[4].PadLeft(2, '0'), text[5].PadLeft(2, '0'), String.Join("", text.Skip(6))));
                             }
-                            // Lines with six fields or fewer are dropped. For example, "24 3 7 9 5
-                            // 2 E 5" becomes "24-03-07 09:05:02  E05".
-                            if (text.Length > 6)
-                                sw.WriteLine(string.Format("{0}-{1}-{2} {3}:{4}:{5}  {6}", text[0].PadLeft(2, '0'), text[1].PadLeft(2, '0'), text[2].PadLeft(2, '0'), text[3].PadLeft(2, '0'), text[4].PadLeft(2, '0'), text[5].PadLeft(2, '0'), String.Join("", text.Skip(6))));
                         }
                     }
-                }
-                // The raw file is deleted and the formatted file is renamed over it, so Notepad
-                // opens the formatted text under the original name.
-                File.Delete(troubleInfoFileName);
-                File.Move(errorPath, troubleInfoFileName);
-            });
+                    // The raw file is deleted and the formatted file is renamed over it, so Notepad
+                    // opens the formatted text under the original name.
+                    File.Delete(troubleInfoFileName);
+                    File.Move(errorPath, troubleInfoFileName);
+                });
 
 
-            tip.Close();
+                tip.Close();
 
-            await AsyncAction.ShowMessageAsync(LanguageService.GetString("Read completed"));
-            Process.Start("notepad.exe", troubleInfoFileName);
+                await AsyncAction.ShowMessageAsync(LanguageService.GetString("Read completed"));
+                Process.Start("notepad.exe", troubleInfoFileName);
+            }
+            catch (Exception ex)
+            {
+                // With no fault log to read (RFRAM answered with an error code or not at all),
+                // the error is shown instead, and polling resumes all the same.
+                tip.Close();
+                await AsyncAction.ShowMessageAsync(ex.Message);
+            }
             WindowsEffect = null;
             gIsSendCommand = true;
             mPollTimer.Start();

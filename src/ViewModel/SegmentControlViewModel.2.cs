@@ -387,7 +387,8 @@ namespace SolteZo.ViewModel
                 {
                     isUpdating = value;
                     // IsProcessAble and IsProcessAble1 are computed from isUpdating, so they are
-                    // raised here instead of IsUpdating itself.
+                    // raised here together with IsUpdating itself.
+                    OnPropertyChanged("IsUpdating");
                     OnPropertyChanged("IsProcessAble");
                     OnPropertyChanged("IsProcessAble1");
                 }
@@ -717,14 +718,14 @@ namespace SolteZo.ViewModel
                 if(SerialProtocol.IsUpdateCode)
                 {
                     // Multi-curve download sends one packet per curve, from packet 16 to packet
-                    // 63. Each "11" acknowledgement triggers the next packet, and the one for
-                    // packet 63 ends the transfer. The next packet waits for its own reply, which
-                    // this thread reads, so it is sent from a worker task.
+                    // 31, the last curve. Each "11" acknowledgement triggers the next packet, and
+                    // the one for packet 31 ends the transfer. The next packet waits for its own
+                    // reply, which this thread reads, so it is sent from a worker task.
                     if(obj.para.Equals("Multi"))
                     {
                         if(obj.value.Equals("11"))
                         {
-                            if(MultiCount == 63)
+                            if(MultiCount == CurveCount - 1)
                             {
                                 AsyncAction.ShowMessageNoWait(LanguageService.GetString("Write waveform successfully"));
                                 SerialProtocol.IsUpdateCode = false;
@@ -733,7 +734,20 @@ namespace SolteZo.ViewModel
                             else
                             {
                                 MultiCount++;
-                                TaskEx.Run(() => DownloadCurve((ushort)32, MultiCount));
+                                TaskEx.Run(() =>
+                                {
+                                    try
+                                    {
+                                        DownloadCurve((ushort)32, MultiCount);
+                                    }
+                                    catch(Exception ex)
+                                    {
+                                        // As in the handler's own catch below.
+                                        SerialProtocol.IsUpdateCode = false;
+                                        MessageBox.Show(ex.Message);
+                                        IsUpdating = false;
+                                    }
+                                });
                             }
                         }
                         else if(obj.value.Equals("EE"))
@@ -916,15 +930,25 @@ namespace SolteZo.ViewModel
                                 // download branch above.
                                 SerialProtocol.IsUpdateCode = true;
                                 // "WRWAVE n" sends curve n as one packet. "WRWAVE ALL" starts the
-                                // multi-packet sequence at packet 16.
-                                if(Regex.IsMatch(obj.para.Split(' ')[1], "[0-9]+"))
+                                // multi-packet sequence at packet 16. A frame that cannot be built
+                                // ends the download as the handler's own catch does.
+                                try
                                 {
-                                    DownloadCurve((ushort) 1, ushort.Parse(obj.para.Split(' ')[1]));
+                                    if(Regex.IsMatch(obj.para.Split(' ')[1], "[0-9]+"))
+                                    {
+                                        DownloadCurve((ushort) 1, ushort.Parse(obj.para.Split(' ')[1]));
+                                    }
+                                    else
+                                    {
+                                        MultiCount = 16;
+                                        DownloadCurve((ushort)32, MultiCount);
+                                    }
                                 }
-                                else
+                                catch(Exception ex)
                                 {
-                                    MultiCount = 16;
-                                    DownloadCurve((ushort)32, MultiCount);
+                                    SerialProtocol.IsUpdateCode = false;
+                                    MessageBox.Show(ex.Message);
+                                    IsUpdating = false;
                                 }
                             });
                         }
@@ -1227,7 +1251,7 @@ namespace SolteZo.ViewModel
         {
             if(selectWaveType == 1)
             {
-                if(freq < 0 || freq > 20000)
+                if(freq <= 0 || freq > 20000)
                 {
                     MessageBox.Show(LanguageService.GetString("Frequency invalid"));
                     return;
@@ -1289,9 +1313,18 @@ namespace SolteZo.ViewModel
             {
                 foreach(CurvePoint point in PointList)
                 {
-                    // Point-by-point curves write only the value column, with rows keyed by point
-                    // number.
+                    // Point-by-point curves write rows keyed by point number: the index without a
+                    // unit in the X column, as a new workbook has it, so the multi-curve download
+                    // reads the row as a point-by-point entry, and the value beside it.
+                    CurveExcel[point.PointNum + 2, selectIndex * 2 - 1] = (point.PointNum + 1).ToString();
                     CurveExcel[point.PointNum + 2, selectIndex * 2] = point.DacPercent.ToString();
+                }
+                // Rows after the last point are blanked as for a trapezoid, so a curve saved with
+                // fewer points than before is downloaded without the old rows.
+                for(int i = PointList.Count; i < 64; i++)
+                {
+                    CurveExcel[i + 2, selectIndex * 2 - 1] = "";
+                    CurveExcel[i + 2, selectIndex * 2] = "";
                 }
             }
             else if(selectWaveType == 0)
@@ -1379,6 +1412,12 @@ namespace SolteZo.ViewModel
                 {
                     pts[i] = new Point(PointList[i].PointNum, PointList[i].DacPercent);
                 }
+            }
+            else if(freq <= 0 || freq > 20000 || dutyCycle < 2 || dutyCycle > 100)
+            {
+                // Until the frequency and duty cycle are valid (as PreviewCurve checks them), a
+                // point-by-point curve has no time base, so nothing is drawn.
+                pts = new Point[0];
             }
             else
             {
