@@ -48,7 +48,7 @@ namespace SolteZo.Model
         /// A single shared item: each PackData call overwrites it, so only one command can be
         /// waiting for a reply at a time.
         /// </summary>
-        private ProtocolItem Protocolit;
+        private ProtocolItem protocolItem;
         public string PackedData { get; set; }
         public static bool IsUpdateCode = false;
         public static bool IsReadCode = false;
@@ -64,8 +64,8 @@ namespace SolteZo.Model
                 // example, byte 10 becomes "A".
                 if (IsUpdateCode)
                 {
-                    Protocolit.value = last.ToString("X");
-                    OnProtocolGet(Protocolit);
+                    protocolItem.value = last.ToString("X");
+                    OnProtocolGet(protocolItem);
                     return;
                 }
                 else if (IsReadCode)
@@ -73,7 +73,7 @@ namespace SolteZo.Model
                     // Read mode discards bytes until the pair AA 55, then collects bytes until the
                     // pair 55 AA. Neither marker goes into paras.
                     int c = s.ReadByte();
-                    Protocolit.paras.Clear();
+                    protocolItem.paras.Clear();
                     while (last != 0xAA || c != 0x55)
                     {
                         last = c;
@@ -83,12 +83,12 @@ namespace SolteZo.Model
                     c = s.ReadByte();
                     while (last != 0x55 || c != 0xAA)
                     {
-                        Protocolit.paras.Add((byte)last);
+                        protocolItem.paras.Add((byte)last);
                         last = c;
                         c = s.ReadByte();
                     }
-                    Protocolit.value = "";
-                    OnProtocolGet(Protocolit);
+                    protocolItem.value = "";
+                    OnProtocolGet(protocolItem);
                     return;
                 }
                 //字符串解析
@@ -102,10 +102,10 @@ namespace SolteZo.Model
                 }
                 // A reply that arrives before any command has been packed is read and then
                 // discarded, because para is still empty.
-                if (!Protocolit.para.Equals(""))
+                if (!protocolItem.para.Equals(""))
                 {
-                    Protocolit.value = new string(payload.ToArray()).Trim();
-                    OnProtocolGet(Protocolit);
+                    protocolItem.value = new string(payload.ToArray()).Trim();
+                    OnProtocolGet(protocolItem);
                 }              
         }
         /// <summary>
@@ -113,7 +113,7 @@ namespace SolteZo.Model
         /// </summary>
         public SerialProtocol()
         {
-            Protocolit = new ProtocolItem("", "");
+            protocolItem = new ProtocolItem("", "");
             _mLog = LogManager.GetLogger("SerialProtocol");
         }
         /// <summary>
@@ -125,9 +125,9 @@ namespace SolteZo.Model
         {
             // The name to match keeps no line ending, while the sent text keeps the caller's
             // terminator.
-            Protocolit.para = command.TrimEnd(new char[]{'\r', '\n'});
-            Protocolit.isFree = isFree;
-            Protocolit.value = "";
+            protocolItem.para = command.TrimEnd(new char[]{'\r', '\n'});
+            protocolItem.isFree = isFree;
+            protocolItem.value = "";
             PackedData = command;
         }
     }

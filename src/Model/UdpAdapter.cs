@@ -64,14 +64,14 @@ namespace SolteZo.Model
                     Dic_IPAndSocket.Add(_mSokSvr, new Dictionary<IPEndPoint, DateTime>());
                 }
             }
-            string boardIp;
+            string description;
 
-            boardIp = AppCfgService.GetSecondNode(AppCfgService.GetNode("Comms"), "BoardCast").GetAttribute("Description");//从配置文件里读取广播端口号
-            BoardCastPort = int.Parse(boardIp);
+            description = AppCfgService.GetSecondNode(AppCfgService.GetNode("Comms"), "BoardCast").GetAttribute("Description");//从配置文件里读取广播端口号
+            BoardCastPort = int.Parse(description);
             // The "ServerUDP" Description must read "ip:port"; a bad value throws from the
             // constructor.
-            boardIp = AppCfgService.GetSecondNode(AppCfgService.GetNode("Comms"), "ServerUDP").GetAttribute("Description");//从配置文件里读取服务器IP和端口
-            destmp = boardIp.Split(':');
+            description = AppCfgService.GetSecondNode(AppCfgService.GetNode("Comms"), "ServerUDP").GetAttribute("Description");//从配置文件里读取服务器IP和端口
+            destmp = description.Split(':');
             ServerAddr = new IPEndPoint(IPAddress.Parse(destmp[0]), int.Parse(destmp[1]));
         }
         public override bool Open()
@@ -80,14 +80,14 @@ namespace SolteZo.Model
             {
                 foreach (KeyValuePair<Socket, Dictionary<IPEndPoint, DateTime>> entry in Dic_IPAndSocket)
                 {
-                    Thread thXh = new Thread(ReceiveData);//开启一个监听并接收数据的线程
-                    thXh.IsBackground = true;
-                    Dic_SocketAndThread.Add(entry.Key, thXh);
+                    Thread receiveThread = new Thread(ReceiveData);//开启一个监听并接收数据的线程
+                    receiveThread.IsBackground = true;
+                    Dic_SocketAndThread.Add(entry.Key, receiveThread);
 
                     // Set before Start so the new thread's while loop sees true; if there are no
                     // sockets the flag stays false and IsOpened reports false.
                     FlagListen = true;
-                    thXh.Start(entry.Key);
+                    receiveThread.Start(entry.Key);
                 }
 
             }
@@ -278,8 +278,7 @@ namespace SolteZo.Model
                     if (task == null || task.IsCompleted)
                     {
                         // A placeholder endpoint; ReceiveFrom overwrites ep with the real sender.
-                        IPEndPoint ipEndPointTemp = new IPEndPoint(IPAddress.Parse("192.168.0.10"), (Int32)8888);
-                        ep = (EndPoint)ipEndPointTemp;
+                        ep = new IPEndPoint(IPAddress.Parse("192.168.0.10"), 8888);
                         task = TaskEx.Run(() =>
                         {
                             byte[] data = new byte[256];
