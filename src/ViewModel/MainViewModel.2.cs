@@ -393,9 +393,9 @@ namespace SolteZo.ViewModel
         AutoResetEvent faultOccurEvent = new AutoResetEvent(false);
 
         /// <summary>
-        /// 故障发生1信号量
+        /// 系统故障信号量
         /// </summary>
-        AutoResetEvent faultOccurEvent1 = new AutoResetEvent(false);
+        AutoResetEvent systemFaultEvent = new AutoResetEvent(false);
 
         /// <summary>
         /// 最大高度
@@ -602,7 +602,7 @@ namespace SolteZo.ViewModel
             // Broadcasts every 5 seconds. With a limit of N, the "not found" prompt fires on the
             // broadcast after N+1 empty rounds; for N = 3 that is the fifth round, about 25
             // seconds in.
-            BroadcastTimer.Interval = 5000;
+            BroadcastTimer.Interval = BOARDCAST_INTERNAL;
             BroadcastTimer.Elapsed += new System.Timers.ElapsedEventHandler(BroadcastTimer_Elapsed);
 
             uartName = LanguageService.GetString("Uart");
@@ -688,17 +688,16 @@ namespace SolteZo.ViewModel
         /// </summary>
         void LanguageService_LanguageChanged()
         {
-            UpdateOpenBtnContent(isEnablett);
+            UpdateOpenBtnContent(isDeviceEnabled);
             if (!isUartConnected)
             {
                 UartName = LanguageService.GetString("Uart");
             }
             
-            OnPropertyChanged("IsModuleInter");
-            OnPropertyChanged("IsEnableInter");
-            OnPropertyChanged("IsPowerInter");
             // After a language change, the converters behind these indicator bindings are
             // re-evaluated so their text follows the new language.
+            OnPropertyChanged("IsModuleInter");
+            OnPropertyChanged("IsEnableInter");
             OnPropertyChanged("IsPowerInter");
             StatusContent = "";
         }

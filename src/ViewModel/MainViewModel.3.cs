@@ -140,13 +140,13 @@ namespace SolteZo.ViewModel
                         else if (obj.para.Equals("REN"))
                         {
 
-                            // Only a single 0 or 1 is accepted. isEnablett also decides later
+                            // Only a single 0 or 1 is accepted. isDeviceEnabled also decides later
                             // whether RP and RCPR feed the set power or zero into the analysis
                             // data.
                             if (Regex.IsMatch(obj.value, "^(0|1)$"))
                             {
-                                isEnablett = obj.value == "1" ? true : false;
-                                UpdateOpenBtnContent(isEnablett);
+                                isDeviceEnabled = obj.value == "1" ? true : false;
+                                UpdateOpenBtnContent(isDeviceEnabled);
                             }
                             else
                             {
@@ -372,7 +372,7 @@ namespace SolteZo.ViewModel
                                 TaskEx.Run(() =>
                                 {
                                     mLog.Info("POWER = " + PowerRecv);
-                                    if (isEnablett)
+                                    if (isDeviceEnabled)
                                     {
                                         AnalysisVM.AddPower(Convert.ToDouble(SetPowerRecvOn));
                                     }
@@ -1090,9 +1090,9 @@ namespace SolteZo.ViewModel
                             if (Regex.IsMatch(obj.value, @"^(\d+[.]?\d?)$"))
                             {
                                 SetPowerRecv = obj.value;
-                                // SetPowerRecvOn holds the set power only while emission is
+                                // SetPowerRecvOn holds the set power only while the device is
                                 // enabled. It is what RP feeds to the analysis curve.
-                                if (isEnablett)
+                                if (isDeviceEnabled)
                                 {
                                     SetPowerRecvOn = obj.value;
                                 }
@@ -1200,14 +1200,13 @@ namespace SolteZo.ViewModel
                         else if (obj.para.Equals("RFC 1"))
                         {
                             // Each token adds a segment ending in ";\r\n", so unknown codes leave
-                            // empty lines. faultOccurEvent1 is set once the text is built, even if
+                            // empty lines. systemFaultEvent is set once the text is built, even if
                             // a token fails to parse.
                             systemFaultContent = "";
                             string[] fauleStr = obj.value.Split(' ');
                             foreach (var fs in fauleStr)
                             {
                                 int fsInt = Convert.ToInt32(fs);
-                                Convert.ToInt32(fs);
                                 switch (fsInt)
                                 {
                                     case 8:
@@ -1244,7 +1243,7 @@ namespace SolteZo.ViewModel
                                 }
                                 systemFaultContent += ";\r\n";
                             }
-                            faultOccurEvent1.Set();
+                            systemFaultEvent.Set();
                         }
                         else if (obj.para.Equals("RFC 2"))
                         {

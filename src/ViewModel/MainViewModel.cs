@@ -24,7 +24,7 @@ namespace SolteZo.ViewModel
 {
     internal partial class MainViewModel : INotifyPropertyChanged, IValidationExceptionHandler
     {
-        private bool isEnablett;
+        private bool isDeviceEnabled;
         /// <summary>
         /// Poll periods are in milliseconds: both links poll every 1000 ms, with a 2000 ms start
         /// delay on UART and none on TCP/IP.
@@ -442,32 +442,21 @@ namespace SolteZo.ViewModel
         {
             get
             {
-                // Both branches return the same value, so a null isPowerInter reaches the binding
-                // as null.
-                if (!isPowerInter.HasValue)
-                    return isPowerInter;
-                else
-                    return isPowerInter.Value;
+                return isPowerInter;
             }
         }
         public bool? IsModuleSetBtnEnabled
         {
             get
             {
-                if (!isModuleInter.HasValue)
-                    return isModuleInter;
-                else
-                    return isModuleInter.Value;
+                return isModuleInter;
             }
         }
         public bool? IsEnableSetBtnEnabled
         {
             get
             {
-                if (!isEnableInter.HasValue)
-                    return isEnableInter;
-                else
-                    return isEnableInter.Value;
+                return isEnableInter;
             }
         }
         public bool? IsModuleInter
