@@ -216,7 +216,7 @@ namespace SolteZo.ViewModel
                     if(value == 0)
                     {
                         NumWidth = 35;
-                        (IsTrapezoid) = true;
+                        IsTrapezoid = true;
                         IsTraCountEnable = true;
                         IsOtherDataFollowEnable = false;
 
@@ -232,7 +232,7 @@ namespace SolteZo.ViewModel
                     else if(value == 1)
                     {
                         NumWidth = 0;
-                        (IsTrapezoid) = false;
+                        IsTrapezoid = false;
                         IsTraCountEnable = false;
                         IsOtherDataFollowEnable = true;
 
@@ -284,7 +284,7 @@ namespace SolteZo.ViewModel
                     // The axis label follows the unit only for trapezoid curves.
                     if(selectWaveType == 0)
                     {
-                        PointArgumentContent = "X(" + (PointUnit) (selectXUnit) + ")";
+                        PointArgumentContent = "X(" + (PointUnit)selectXUnit + ")";
                     }
 
                     // In trapezoid mode a unit change made by the user clears the points, since
@@ -292,7 +292,7 @@ namespace SolteZo.ViewModel
                     // are kept.
                     if(!SerialProtocol.IsReadCode && selectWaveType == 0)
                     {
-                        PointArgumentContent = "X(" + (PointUnit) (value) + ")";
+                        PointArgumentContent = "X(" + (PointUnit)value + ")";
                         PointList.Clear();
                         OnAsyncEvent("Clear");
                     }
@@ -615,7 +615,7 @@ namespace SolteZo.ViewModel
 
         private bool isSingle;
 
-        private ushort MultiCount;
+        private ushort multiCurveIndex;
 
         private ProtocolManager mProtocolManager;
 
@@ -725,7 +725,7 @@ namespace SolteZo.ViewModel
                     {
                         if(obj.value.Equals("11"))
                         {
-                            if(MultiCount == CurveCount - 1)
+                            if(multiCurveIndex == CurveCount - 1)
                             {
                                 AsyncAction.ShowMessageNoWait(LanguageService.GetString("Write waveform successfully"));
                                 SerialProtocol.IsUpdateCode = false;
@@ -733,12 +733,12 @@ namespace SolteZo.ViewModel
                             }
                             else
                             {
-                                MultiCount++;
+                                multiCurveIndex++;
                                 TaskEx.Run(() =>
                                 {
                                     try
                                     {
-                                        DownloadCurve((ushort)32, MultiCount);
+                                        DownloadCurve((ushort)CurveCount, multiCurveIndex);
                                     }
                                     catch(Exception ex)
                                     {
@@ -817,7 +817,7 @@ namespace SolteZo.ViewModel
                             {
                                 AsyncAction.ShowMessageNoWait(LanguageService.GetString("No data"));
                             }
-                            else if(obj.paras.Count == len + (MainViewModel.gIsTcp ? (9) : (7)))
+                            else if(obj.paras.Count == len + (MainViewModel.gIsTcp ? 9 : 7))
                             {
                                 // Payload layout, all big-endian: frequency (4 bytes), duty cycle
                                 // (4 bytes), then 4 bytes per point until offset len + 6.
@@ -936,12 +936,12 @@ namespace SolteZo.ViewModel
                                 {
                                     if(Regex.IsMatch(obj.para.Split(' ')[1], "[0-9]+"))
                                     {
-                                        DownloadCurve((ushort) 1, ushort.Parse(obj.para.Split(' ')[1]));
+                                        DownloadCurve(1, ushort.Parse(obj.para.Split(' ')[1]));
                                     }
                                     else
                                     {
-                                        MultiCount = 16;
-                                        DownloadCurve((ushort)32, MultiCount);
+                                        multiCurveIndex = 16;
+                                        DownloadCurve((ushort)CurveCount, multiCurveIndex);
                                     }
                                 }
                                 catch(Exception ex)
@@ -1390,11 +1390,11 @@ namespace SolteZo.ViewModel
                 }
                 for(int i = 0; i < PointList.Count; i++)
                 {
-                    DrawPoints.Add(new Point((i) * length, PointList[i].DacPercent));
+                    DrawPoints.Add(new Point(i * length, PointList[i].DacPercent));
                 }
                 for(int i = PointList.Count; i < coutpoint; i++)
                 {
-                    DrawPoints.Add(new Point((i) * length, 0));
+                    DrawPoints.Add(new Point(i * length, 0));
                 }
             }
         }
@@ -1434,11 +1434,11 @@ namespace SolteZo.ViewModel
                 }
                 for(int i = 0; i < PointList.Count; i++)
                 {
-                    pts[i] = new Point((i) * length, PointList[i].DacPercent);
+                    pts[i] = new Point(i * length, PointList[i].DacPercent);
                 }
                 for(int i = PointList.Count; i < coutpoint; i++)
                 {
-                    pts[i] = new Point((i) * length, 0);
+                    pts[i] = new Point(i * length, 0);
                 }
             }
 
