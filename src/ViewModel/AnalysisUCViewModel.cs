@@ -11,12 +11,9 @@ namespace SolteZo.ViewModel
 {
     internal class AnalysisUCViewModel : INotifyPropertyChanged
     {
-        private bool IsF = false;
-        private List<int> singleTCurveCount;
+        private bool isPercentAxis = false;
+        private List<int> shownTemIndexes;
 
-        /// <summary>
-        /// Evaluates to 6.
-        /// </summary>
         public static int DrawHours = 24 / 4;
         public static int DrawVisualMinutes = 10;
 
@@ -339,7 +336,7 @@ namespace SolteZo.ViewModel
 
         public AnalysisUCViewModel()
         {
-            singleTCurveCount = new List<int>();
+            shownTemIndexes = new List<int>();
             // The field already starts at 0 and the setter only acts on a change. So no
             // VerticalChange runs from this line, and verticalContent stays unset until index 1 is
             // chosen or the language changes.
@@ -411,9 +408,9 @@ namespace SolteZo.ViewModel
             }
         }
 
-        public void UpdateSingleCurve(List<int> counts)
+        public void UpdateSingleCurve(List<int> indexes)
         {
-            singleTCurveCount = counts;
+            shownTemIndexes = indexes;
         }
 
         public void UpdateControlChannelList()
@@ -438,13 +435,13 @@ namespace SolteZo.ViewModel
             SelectChannelIndex = 0;
         }
 
-        public void UpdateAxisXY(int power, bool isF)
+        public void UpdateAxisXY(int power, bool isPercent)
         {
-            // IsF is stored before returning so a later VerticalChange labels the axis "(%)"
+            // isPercent is stored before returning so a later VerticalChange labels the axis "(%)"
             // instead of "(W)".
-            IsF = isF;
+            isPercentAxis = isPercent;
             ratePower = power;
-            if (isF)
+            if (isPercent)
             {
                 // Percent display uses a fixed 0..100 scale and returns early, so the W pattern
                 // below is never applied in this mode.
@@ -808,7 +805,7 @@ namespace SolteZo.ViewModel
                 VerticalSelectIndex = 0;
                 // The text must keep containing the localized "Power W" string, because the
                 // VerticalContent setter picks the power or temperature branch by that substring.
-                VerticalContent = LanguageService.GetString("Power W") + (IsF ? "(%)" : "(W)");
+                VerticalContent = LanguageService.GetString("Power W") + (isPercentAxis ? "(%)" : "(W)");
             }
         }
 
