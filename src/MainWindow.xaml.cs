@@ -163,7 +163,7 @@ namespace SolteZo
 
         private void LightPathFault_Click(object sender, RoutedEventArgs e)
         {
-            vm.ListenerClient_CarringbackCommandReceived(sender, e);
+            vm.AsyncShowLightPathFaultMessage(sender, e);
         }
 
         private void TemFault_Click(object sender, RoutedEventArgs e)

@@ -363,10 +363,9 @@ namespace SolteZo.ViewModel
                                     // point. A null or non-numeric value throws and is logged by
                                     // the outer catch.
                                     double powerRate = (double.Parse(obj.value) / double.Parse(RatedPower));
-                                    string outPut = string.Format("{0:F1}", (powerRate * 100));
-                                    PowerRecv = outPut;
+                                    PowerRecv = string.Format("{0:F1}", powerRate * 100);
                                 }
-                                // The analysis curve records the set power while emission is
+                                // The analysis curve records the set power while the device is
                                 // enabled, and 0 otherwise, not the measured power. The logging
                                 // and plotting run on a background task.
                                 TaskEx.Run(() =>
@@ -378,7 +377,7 @@ namespace SolteZo.ViewModel
                                     }
                                     else
                                     {
-                                        AnalysisVM.AddPower(Convert.ToDouble(0));
+                                        AnalysisVM.AddPower(0);
                                     }
                                 });
                             }
@@ -478,7 +477,6 @@ namespace SolteZo.ViewModel
                             ExtraSignalFault = "";
                             if (isMutiVisible)
                             {
-                                ExtraSignalFault = "";
                                 systemFaultContent = "";
                                 voltageFaultContent = "";
                                 currentFaultContent = "";
@@ -501,7 +499,6 @@ namespace SolteZo.ViewModel
                                     // A non-numeric token throws here. The groups already set keep
                                     // their flags, and the property-change notifications below are
                                     // skipped.
-                                    Convert.ToInt32(fs);
                                     int fsInt = Convert.ToInt32(fs);
                                     switch (fsInt)
                                     {
@@ -600,7 +597,7 @@ namespace SolteZo.ViewModel
                                 // IsLightOut, bit 2 is IsWarning and bit 3 is IsRedLightOut. For
                                 // example, 10 (binary 1010) sets IsLightOut and IsRedLightOut. The
                                 // regex caps the value at 99.
-                                uint ledFlag = Convert.ToUInt32((obj.value));
+                                uint ledFlag = Convert.ToUInt32(obj.value);
 
                                 IsBattery = ((ledFlag & (0x01)) == 0x01) ? true : false;
                                 IsLightOut = ((ledFlag & (0x02)) == 0x02) ? true : false;
@@ -1200,8 +1197,8 @@ namespace SolteZo.ViewModel
                         else if (obj.para.Equals("RFC 1"))
                         {
                             // Each token adds a segment ending in ";\r\n", so unknown codes leave
-                            // empty lines. systemFaultEvent is set once the text is built, even if
-                            // a token fails to parse.
+                            // empty lines. systemFaultEvent is set once the text is built; a token
+                            // that fails to parse throws before it.
                             systemFaultContent = "";
                             string[] fauleStr = obj.value.Split(' ');
                             foreach (var fs in fauleStr)

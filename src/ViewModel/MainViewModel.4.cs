@@ -654,7 +654,7 @@ namespace SolteZo.ViewModel
             {
                 StatusContent = string.Format(LanguageService.GetString("Open successfully"), SolteZo.Language.LanguageService.GetString("UDP Server"));
 
-                mProtocolManagerUDP.mProtocol.ProtocolGetEvent += mProtocolManagerClient_ProtocolGetEvent;
+                mProtocolManagerUDP.mProtocol.ProtocolGetEvent += mProtocolManagerUDP_ProtocolGetEvent;
                 // The broadcast count is reset at the same time the timer starts, so every search
                 // gets a full set of broadcasts.
                 BroadcastTimer.Start();
@@ -670,7 +670,7 @@ namespace SolteZo.ViewModel
             BroadcastTimer.Stop();
             if (mProtocolManagerUDP != null)
             {
-                mProtocolManagerUDP.mProtocol.ProtocolGetEvent -= new Action<ProtocolItem>(mProtocolManagerClient_ProtocolGetEvent);
+                mProtocolManagerUDP.mProtocol.ProtocolGetEvent -= new Action<ProtocolItem>(mProtocolManagerUDP_ProtocolGetEvent);
             }
             if (UdpServer != null && UdpServer.IsOpened()) 
             {
@@ -699,7 +699,7 @@ namespace SolteZo.ViewModel
             StatusContent = errItem[0] + SolteZo.Language.LanguageService.GetString("Laser Out");
         }
 
-        void mProtocolManagerClient_ProtocolGetEvent(ProtocolItem obj)
+        void mProtocolManagerUDP_ProtocolGetEvent(ProtocolItem obj)
         {
             // The reply must start with the marker word, then four dot-separated numbers and a
             // space. Fields 1 and 2 together form the key for each laser in SNList.

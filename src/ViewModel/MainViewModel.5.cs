@@ -17,8 +17,8 @@ namespace SolteZo.ViewModel
         {
             if (isVoltage && isLaserConnected)
             {
-                // Command sending is switched off while the reset is pending and switched back on
-                // only after the wait, before the alert is shown.
+                // Command sending is switched off while the fault-code reply is awaited and switched
+                // back on only after the wait, before the alert is shown.
                 gIsSendCommand = false;
                 mProtocolManager.SendCommand("RFC 5\r\n", null, false);
                 if (mProtocolManager.mProtocol is SerialProtocol)
@@ -137,7 +137,7 @@ namespace SolteZo.ViewModel
         {
             if (isCurAndVol != 0 && isLaserConnected)
             {
-                // Unlike the reset handlers, this query leaves gIsSendCommand unchanged while
+                // Unlike the RFC 5 to 7 handlers, this query leaves gIsSendCommand unchanged while
                 // waiting for the reply.
                 mProtocolManager.SendCommand("RIFS\r\n", null, false);
                 if (mProtocolManager.mProtocol is SerialProtocol)

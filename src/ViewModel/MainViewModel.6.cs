@@ -31,7 +31,7 @@ namespace SolteZo.ViewModel
         /// Shows the light-path fault detail; the alert is shown only while the light-path fault
         /// flag is set.
         /// </summary>
-        internal async void ListenerClient_CarringbackCommandReceived(object sender, EventArgs e)
+        internal async void AsyncShowLightPathFaultMessage(object sender, EventArgs e)
         {
             if (isLightPath)
             {
@@ -43,9 +43,9 @@ namespace SolteZo.ViewModel
         }
 
         /// <summary>
-        /// Raised when an FPGA fault arrives; any non-zero FPGA state shows the alert.
+        /// Shows the FPGA fault detail; any non-zero FPGA state shows the alert.
         /// </summary>
-        private async void ListenerClient_MovebackCommandReceived(object sender, EventArgs e)
+        private async void AsyncShowFPGAFaultMessage(object sender, EventArgs e)
         {
             if (isFPGA != 0)
             {
@@ -54,9 +54,9 @@ namespace SolteZo.ViewModel
         }
 
         /// <summary>
-        /// Raised for other faults; any non-zero state shows the alert.
+        /// Shows the other faults' detail; any non-zero state shows the alert.
         /// </summary>
-        private async void ListenerClient_OtherFaultCommandReceived(object sender, EventArgs e)
+        private async void AsyncShowOtherFaultMessage(object sender, EventArgs e)
         {
             if (isOther != 0)
             {
