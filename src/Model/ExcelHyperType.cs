@@ -1,10 +1,10 @@
 namespace SolteZo.Model
 {
+    /// <summary>
+    /// Whether a hyperlink points to an image or a file.
+    /// </summary>
     public enum ExcelHyperType
     {
-        /// <summary>
-        /// Whether a hyperlink points to an image or a file.
-        /// </summary>
         Image, File//图片还是文件
     }
 }

@@ -4,11 +4,11 @@ using log4net.Config;
 using log4net.Appender;
 namespace SolteZo.Model
 {
+    /// <summary>
+    /// UdpAdapter builds sockets only for UDPServer.
+    /// </summary>
     public enum NetType
     {
-        /// <summary>
-        /// UdpAdapter builds sockets only for UDPServer.
-        /// </summary>
         TCPServer, TCPClient, UDPServer, UDPClient
     }
 }

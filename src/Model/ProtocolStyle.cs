@@ -1,10 +1,10 @@
 namespace SolteZo.Model
 {
+    /// <summary>
+    /// The protocol family that frames device data.
+    /// </summary>
     enum ProtocolStyle
     {
-        /// <summary>
-        /// The protocol family that frames device data.
-        /// </summary>
         SerialPro, TCPPro, UDPPro
     }
 }
