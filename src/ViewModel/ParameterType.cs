@@ -7,11 +7,11 @@ namespace SolteZo.ViewModel
     {
         Time, Power
     }
+    /// <summary>
+    /// Explicit values; keep them fixed if they are persisted.
+    /// </summary>
     public enum WaveType
     {
-        /// <summary>
-        /// Explicit values; keep them fixed if they are persisted.
-        /// </summary>
         TRAPEZOID = 0,
         OTHER = 1
     }
@@ -30,11 +30,11 @@ namespace SolteZo.ViewModel
         Sub3 = 3
     }
 
+    /// <summary>
+    /// Time unit of a point: seconds, milliseconds, microseconds.
+    /// </summary>
     public enum PointUnit
     {
-        /// <summary>
-        /// Time unit of a point: seconds, milliseconds, microseconds.
-        /// </summary>
         s = 0, ms = 1, us = 2
     }
 
