@@ -1900,7 +1900,8 @@ namespace SolteZo.ViewModel
         }
 
         /// <summary>
-        /// PD lock per module, 0 for the main module and 1 to 32 for the others (RFS 1600-1632).
+        /// PD lock per module, 0 for the main module and 1 to 32 for the others (RFC 2 codes
+        /// 1600-1632).
         /// </summary>
         private bool[] gIsPDLocked = new bool[33];
 
