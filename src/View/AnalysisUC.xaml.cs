@@ -58,11 +58,11 @@ namespace SolteZo.View
             ComboBox comboBox = sender as ComboBox;
 
             //确定当前组合框的索引
-            int indexll = comboBox.SelectedIndex;
+            int channelIndex = comboBox.SelectedIndex;
 
             // At position 0, a species index of 0 shows power and any higher species index shows
             // Tem0Collections. A species index of -1 leaves the chart as it was.
-            if (indexll == 0)
+            if (channelIndex == 0)
             {
                 if (comboBoxSpecies.SelectedIndex == 0)
                 {
@@ -72,7 +72,7 @@ namespace SolteZo.View
                 }
                 else if (comboBoxSpecies.SelectedIndex > 0)
                 {
-                    switch (indexll)
+                    switch (channelIndex)
                     {
                         case 0:
                             chart.DataSource = mAnalysisVm.Tem0Collections;
@@ -179,9 +179,9 @@ namespace SolteZo.View
             // While the species box shows temperature, positions 1 to 32 pick the matching
             // TemNCollections; with power shown the chart stays on power. Positions above 32, and
             // -1 when nothing is selected, leave DataSource unchanged.
-            if (indexll > 0 && comboBoxSpecies.SelectedIndex > 0)
+            if (channelIndex > 0 && comboBoxSpecies.SelectedIndex > 0)
             {
-                switch (indexll)
+                switch (channelIndex)
                 {
                     case 0:
                         chart.DataSource = mAnalysisVm.Tem0Collections;
@@ -288,7 +288,7 @@ namespace SolteZo.View
 
         /// <summary>
         /// Species selection: index 0 shows the power history, and any higher index shows the
-        /// temperature history of the channel chosen in comboBoxll.
+        /// temperature history of the channel chosen in comboBoxChannel.
         /// </summary>
         private void SpeciesChange_Click(object sender, SelectionChangedEventArgs e)
         {
@@ -307,7 +307,7 @@ namespace SolteZo.View
             {
                 // The channel comes from channelInt on the selected item, not from its position.
                 // Before a laser has listed its channels (RDN) the main module's, 0, is shown.
-                ChannelItem channel = comboBoxll.SelectedItem as ChannelItem;
+                ChannelItem channel = comboBoxChannel.SelectedItem as ChannelItem;
                 int indexmod = channel != null ? channel.channelInt : 0;
                 // Channels 0 to 32 map to Tem0Collections through Tem32Collections. Any other
                 // number leaves DataSource unchanged.
