@@ -18,7 +18,7 @@ namespace SolteZo.View
         {
             InitializeComponent();
             this.Title = title;
-            UintText.Text = "(" + unit + ")";
+            UnitText.Text = "(" + unit + ")";
 
             plotter.Children.Remove(plotter.MouseNavigation);
             plotter.Children.Remove(plotter.DefaultContextMenu);

@@ -23,7 +23,7 @@ namespace SolteZo.ViewModel
                 CautionWindow win = new CautionWindow(text) { Title = caption };
                 if (!withCancel)
                 {
-                    win.Button1.Visibility = Visibility.Collapsed;
+                    win.CancelButton.Visibility = Visibility.Collapsed;
                 }
                 return win.ShowDialog();
             });
