@@ -92,8 +92,7 @@ namespace SolteZo.View
         {
             // The marker and line graphs share one empty source, so both clear together.
             ObservableDataSource<Point> ds = new ObservableDataSource<Point>();
-            IPointDataSource dss = ds;
-            this.MarkerGraph.DataSource = dss;
+            this.MarkerGraph.DataSource = ds;
             this.lineGraph.DataSource = ds;
             // In curve mode the view gets a fixed empty range instead of a fit to no data.
             if (Vm.SelectWaveType == (int)WaveSelect.Curve)

@@ -113,7 +113,7 @@ namespace SolteZo.View
             MarkerGraph.DataSource = lineGraph.DataSource =
                       new Microsoft.Research.DynamicDataDisplay.DataSources.ObservableDataSource<System.Windows.Point>();
 
-            if (Vm.SelectWaveType == 0)//动态
+            if (Vm.SelectWaveType == (int)WaveSelect.Curve)//动态
             {
                 if (Vm.SelectXUnit == 0)
                 {
@@ -172,7 +172,7 @@ namespace SolteZo.View
             {
                 X = (int)plotter.Transform.ScreenToData(e.GetPosition(MarkerGraph)).X;
                 Y = (int)plotter.Transform.ScreenToData(e.GetPosition(MarkerGraph)).Y;
-                if (Vm.SelectWaveType == 0)//动态
+                if (Vm.SelectWaveType == (int)WaveSelect.Curve)//动态
                 {
                     if (Vm.PointList.Count != 0)
                     {
@@ -283,7 +283,7 @@ namespace SolteZo.View
         {
             int X, Y;
 
-            if (Vm.SelectWaveType == 0)//动态
+            if (Vm.SelectWaveType == (int)WaveSelect.Curve)//动态
             {
                 X = (int)plotter.Transform.ScreenToData(e.GetPosition(MarkerGraph)).X;
                 Y = (int)plotter.Transform.ScreenToData(e.GetPosition(MarkerGraph)).Y;
@@ -307,7 +307,7 @@ namespace SolteZo.View
                 // dragging.
                 if (Y < 0) Y = 0;
                 else if (Y > SegmentControlViewModel.DefaultValue) Y = SegmentControlViewModel.DefaultValue;
-                Vm.AddPointIndex_Actual((int)X, (int)Y);//前面已经对X、Y做了限制
+                Vm.AddPointIndex_Actual(X, Y);//前面已经对X、Y做了限制
                 DrawLines();
                 e.Handled = true;
             }
