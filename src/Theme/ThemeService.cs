@@ -11,13 +11,11 @@ namespace SolteZo.Theme
     {
         public static SolidColorBrush GetBrush(string str)
         {
-            SolidColorBrush brush;
-            brush = Application.Current.FindResource(str) as SolidColorBrush;
-            return brush;
+            return Application.Current.FindResource(str) as SolidColorBrush;
         }
         public static string GetString(string str)
         {
-            return (Application.Current.FindResource(str) as string);
+            return Application.Current.FindResource(str) as string;
         }
         private static List<string> LoadThemeList()
         {
@@ -72,8 +70,7 @@ namespace SolteZo.Theme
                 ThemeChanged();
             }
             // The choice is saved to Laser.config, as the language is.
-            System.Xml.XmlElement xe = AppCfgService.GetSecondNode(AppCfgService.GetNode("Theme"), "SelectedTheme");
-            xe.SetAttribute("Value", themename);
+            AppCfgService.GetSecondNode(AppCfgService.GetNode("Theme"), "SelectedTheme").SetAttribute("Value", themename);
             AppCfgService.SaveCfg();
         }
         public static event Action ThemeChanged;
